@@ -1,0 +1,9 @@
+namespace NetMonitor.AmfFormat
+{
+    class AmfHeaderData
+    {
+        public string HeaderName;
+        public bool Flag;
+        public AmfData HeaderData;
+    }
+}

@@ -1,0 +1,13 @@
+namespace NetMonitor.LoW
+{
+    /// <summary>
+    /// Sequential values rather than bit flags, so they cannot be combined.
+    /// </summary>
+    enum EquipmentInfo
+    {
+        None = 0,
+        Unknown = 1,
+        Calculated = 2,
+        Complete = 3
+    }
+}
