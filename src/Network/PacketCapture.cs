@@ -30,15 +30,7 @@ namespace NetMonitor.Network
             {
                 IList<SharpPcap.LibPcap.PcapAddress> addr = null;
                 bool found = false;
-                if (dev is SharpPcap.AirPcap.AirPcapDevice)
-                {
-                    addr = (dev as SharpPcap.AirPcap.AirPcapDevice).Addresses;
-                }
-                else if (dev is SharpPcap.WinPcap.WinPcapDevice)
-                {
-                    addr = (dev as SharpPcap.WinPcap.WinPcapDevice).Addresses;
-                }
-                else if (dev is SharpPcap.LibPcap.LibPcapLiveDevice)
+                if (dev is SharpPcap.LibPcap.LibPcapLiveDevice)
                 {
                     addr = (dev as SharpPcap.LibPcap.LibPcapLiveDevice).Addresses;
                 }
@@ -81,23 +73,10 @@ namespace NetMonitor.Network
 
             device.OnPacketArrival += new PacketArrivalEventHandler(OnPacketArrival);
             int readTimeoutMilliseconds = 1000;
-            if (device is SharpPcap.AirPcap.AirPcapDevice)
-            {
-                var airPcap = device as SharpPcap.AirPcap.AirPcapDevice;
-                airPcap.Open(SharpPcap.WinPcap.OpenFlags.DataTransferUdp, readTimeoutMilliseconds);
-            }
-            else if (device is SharpPcap.WinPcap.WinPcapDevice)
-            {
-                var winPcap = device as SharpPcap.WinPcap.WinPcapDevice;
-                // NoCaptureLocal leaves out packets this host sends, which are never used because
-                // only traffic from the server is kept.
-                winPcap.Open(SharpPcap.WinPcap.OpenFlags.DataTransferUdp | SharpPcap.WinPcap.OpenFlags.NoCaptureLocal,
-                             readTimeoutMilliseconds);
-            }
-            else if (device is SharpPcap.LibPcap.LibPcapLiveDevice)
+            if (device is SharpPcap.LibPcap.LibPcapLiveDevice)
             {
                 var livePcapDevice = device as SharpPcap.LibPcap.LibPcapLiveDevice;
-                livePcapDevice.Open(SharpPcap.DeviceMode.Promiscuous, readTimeoutMilliseconds);
+                livePcapDevice.Open(SharpPcap.DeviceModes.Promiscuous, readTimeoutMilliseconds);
             }
             else
             {
@@ -147,16 +126,17 @@ namespace NetMonitor.Network
         /// Runs on SharpPcap's capture thread; assembly and the completion sweep both run inline
         /// for every packet.
         /// </summary>
-        void OnPacketArrival(object sender, CaptureEventArgs e)
+        void OnPacketArrival(object sender, SharpPcap.PacketCapture e)
         {
             // Capture timestamps are UTC and are shown in local time.
-            DateTime time = TimeZoneInfo.ConvertTimeFromUtc(e.Packet.Timeval.Date, TimeZoneInfo.Local);
-            Packet packet = Packet.ParsePacket(e.Packet.LinkLayerType, e.Packet.Data);
-            IpPacket ipPacket = (IpPacket)packet.PayloadPacket;
+            RawCapture raw = e.GetPacket();
+            DateTime time = TimeZoneInfo.ConvertTimeFromUtc(raw.Timeval.Date, TimeZoneInfo.Local);
+            Packet packet = Packet.ParsePacket(raw.LinkLayerType, raw.Data);
+            IPPacket ipPacket = (IPPacket)packet.PayloadPacket;
             TcpPacket tcpPacket = ipPacket.PayloadPacket as TcpPacket;
             if (tcpPacket == null) return;
             // SYN segments carry no reply data.
-            if (tcpPacket.Syn) return;
+            if (tcpPacket.Synchronize) return;
             // Only server-to-local traffic is kept, so every datagram is a server reply.
             if (ipPacket.DestinationAddress.ToString() != localIP.ToString()) return;
             if (ipPacket.SourceAddress.ToString() != targetServer.ToString()) return;

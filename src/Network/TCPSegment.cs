@@ -25,7 +25,7 @@ namespace NetMonitor.Network
             SequenceNumber = tcpPacket.SequenceNumber;
             // The acknowledgment field only carries a value when the ACK flag is set; otherwise it
             // is stored as 0.
-            if (tcpPacket.Ack)
+            if (tcpPacket.Acknowledgment)
             {
                 AcknowledgmentNumber = tcpPacket.AcknowledgmentNumber;
             }
@@ -33,10 +33,10 @@ namespace NetMonitor.Network
             {
                 AcknowledgmentNumber = 0;
             }
-            FlagFIN = tcpPacket.Fin;
+            FlagFIN = tcpPacket.Finished;
 
             HasHttpHeader = false;
-            IpPacket ipPacket = (IpPacket)tcpPacket.ParentPacket;
+            IPPacket ipPacket = (IPPacket)tcpPacket.ParentPacket;
             // TotalLength rather than the byte count, so link-layer padding after the IP datagram
             // is not taken as payload.
             int totalLen = ipPacket.TotalLength;

@@ -96,7 +96,7 @@ namespace NetMonitor.LoW.StaticData
             // Resistance always equals defense for this data.
             this.Param.rst = this.Param.def;
             // Element strength is set to 50 only for elemental entries.
-            if(Param.element.type != ElementType.NoElement)
+            if(Param.element.type != Element.None)
                 this.Param.element.num = 50;
             this.limit = Int32.Parse(tokens[p++]);
         }
