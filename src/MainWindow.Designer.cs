@@ -317,6 +317,7 @@ namespace NetMonitor
             // 
             // MainWindow
             // 
+            this.AllowDrop = true;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(352, 366);
@@ -331,6 +332,8 @@ namespace NetMonitor
             this.MinimumSize = new System.Drawing.Size(360, 400);
             this.Name = "MainWindow";
             this.Text = "LowMonitor";
+            this.DragDrop += new System.Windows.Forms.DragEventHandler(this.form_DragDrop);
+            this.DragEnter += new System.Windows.Forms.DragEventHandler(this.form_DragEnter);
             this.tabControl.ResumeLayout(false);
             this.tabPageMain.ResumeLayout(false);
             this.tabPageMain.PerformLayout();

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using NetMonitor;
 using NetMonitor.View;
@@ -11,21 +9,19 @@ namespace LowMonitor.Tests
 {
     public class WindowTests
     {
+        public WindowTests()
+        {
+            Helpers.Reset();
+        }
+
         [Fact]
         public void StartReadsConfigLoadsCsvOpensCaptureAndShowsNoSelfInfo()
         {
-            Helpers.DrainConsole();
-            Helpers.SetExeDir(Helpers.BinDir);
-            using (var window = new MainWindow())
+            using (var window = Helpers.OpenWindow())
             {
-                Assert.False(NMConsole.Error, NMConsole.ErrorMes);
-                window.Show();
                 var console = Helpers.Field<TextBox>(window, "textBoxConsole");
-                for (int i = 0; i < 100 && !console.Text.Contains("キャプチャ開始"); i++)
-                {
-                    Thread.Sleep(50);
-                    Helpers.Call(window, "timer_Tick", window, EventArgs.Empty);
-                }
+                // The capture line comes from its own thread, before or after the CSV line.
+                Helpers.Tick(window, () => console.Text.Contains("キャプチャ開始") && console.Text.Contains("csv"));
                 Assert.Contains("csvファイル読み取り完了", console.Text);
                 Assert.Contains("キャプチャ開始:local = 127.0.0.1 / target = 127.0.0.2", console.Text);
                 Assert.StartsWith("◆自己情報がありません", Helpers.Field<TextBox>(window, "textBoxMain").Text);
@@ -36,20 +32,36 @@ namespace LowMonitor.Tests
         [Fact]
         public void StartWithoutConfigQuits()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + "/";
-            Directory.CreateDirectory(dir);
-            Helpers.SetExeDir(dir);
-            try
+            Helpers.SetExeDir(Helpers.TempDir());
+            using (new MainWindow())
             {
-                using (new MainWindow())
-                {
-                    Assert.True(NMConsole.Error);
-                    Assert.Equal("configの読み込みに失敗", NMConsole.ErrorMes);
-                }
+                Assert.True(NMConsole.Error);
+                Assert.Equal("configの読み込みに失敗", NMConsole.ErrorMes);
             }
-            finally
+            NMConsole.Error = false;
+        }
+
+        [Fact]
+        public void DroppedAmfFileShowsCharacterAndOtherFilesAreSkipped()
+        {
+            string dir = Helpers.TempDir();
+            File.WriteAllBytes(dir + "me.amf", Amf.Reply("chara_data", Amf.O("chara_name", "ドロップ勇者", "lv", 5)));
+            File.WriteAllBytes(dir + "other.txt", Amf.Reply("chara_data", Amf.O("chara_name", "別人", "lv", 9)));
+            using (var window = Helpers.OpenWindow())
             {
-                NMConsole.Error = false;
+                var files = new DataObject(DataFormats.FileDrop, new[] { dir + "me.amf", dir + "other.txt" });
+                var drop = new DragEventArgs(files, 0, 10, 10, DragDropEffects.Copy, DragDropEffects.None);
+                // Raised as the form raises them, so the handlers must be subscribed.
+                Assert.True(window.AllowDrop);
+                Helpers.Call(window, "OnDragEnter", drop);
+                Assert.Equal(DragDropEffects.Copy, drop.Effect);
+                Helpers.Call(window, "OnDragDrop", drop);
+
+                var main = Helpers.Field<TextBox>(window, "textBoxMain");
+                Helpers.Tick(window, () => main.Text.Contains("ドロップ勇者"));
+                Assert.StartsWith("ドロップ勇者", main.Text);
+                Assert.DoesNotContain("別人", main.Text);
+                window.Close();
             }
         }
     }
