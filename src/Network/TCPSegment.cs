@@ -58,6 +58,8 @@ namespace NetMonitor.Network
             {
                 int hHeaderLength = 0;
                 HttpHeader = new HttpHeader();
+                // A reply without Content-Encoding is taken as not encoded.
+                HttpHeader.ContentEncoding = "";
                 // The StreamReader buffers ahead, so the stream position cannot give the header
                 // end; hHeaderLength is counted by hand instead.
                 MemoryStream ms = new MemoryStream(payloadBytes);
