@@ -411,7 +411,7 @@ namespace NetMonitor
                     View.NMConsole.TextEnqueue("amfの解釈に失敗しました", View.TextType.Error);
                     return;
                 }
-                if (archive.Headers.Length == 1 && archive.Headers[0].HeaderData != null
+                if (archive != null && archive.Headers.Length == 1 && archive.Headers[0].HeaderData != null
                     && archive.Messages.Length == 1 && archive.Messages[0].Data != null)
                 {
                     // ok

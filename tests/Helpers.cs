@@ -40,6 +40,7 @@ namespace LowMonitor.Tests
             MainData.CardList.Clear();
             MainData.CharaList.Clear();
             MainData.LBossList = new LBossList();
+            BravaLix._Library.LangManager.setEncode(932);
             typeof(MainData).GetField("lastIdeal", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(MainData).GetField("state", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, LowState.None);
             LoWDataStatic.LBossDic.Clear();
@@ -119,7 +120,11 @@ namespace LowMonitor.Tests
         /// <summary>The game's form: the body's members, then auth: true.</summary>
         public static byte[] Reply(params object[] keysAndValues)
         {
-            var body = O(keysAndValues);
+            return Reply(O(keysAndValues));
+        }
+
+        public static byte[] Reply(Obj body)
+        {
             body.Add(new KeyValuePair<string, object>("auth", true));
             return Archive(body);
         }
