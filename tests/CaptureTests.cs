@@ -95,5 +95,50 @@ namespace LowMonitor.Tests
             Assert.Equal(1, NMConsole.DataCount);
             Assert.Equal(amf, NMConsole.DataDequeue().Payload);
         }
+
+        [Fact]
+        public void HttpHeaderIsReadWhateverItsCaseAndTheBodyStartsAfterTheBlankLine()
+        {
+            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\ncontent-type: application/json\r\n" +
+                "CONTENT-LENGTH: 4\r\ncontent-encoding: deflate\r\nX-Other: 1\r\n\r\nBODY");
+            TCPSegment first = Segment(1, reply);
+            Assert.True(first.HasHttpHeader);
+            Assert.Equal("application/json", first.HttpHeader.ContentType);
+            Assert.Equal(4, first.HttpHeader.ContentLength);
+            Assert.Equal("deflate", first.HttpHeader.ContentEncoding);
+            Assert.Equal("BODY", Encoding.ASCII.GetString(first.Payload));
+
+            TCPSegment headerOnly = Segment(1, Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 4\r\n\r\n"));
+            Assert.True(headerOnly.HasHttpHeader);
+            Assert.Null(headerOnly.Payload);
+
+            TCPSegment next = Segment(100, Encoding.ASCII.GetBytes("more body"));
+            Assert.False(next.HasHttpHeader);
+            Assert.Equal("more body", Encoding.ASCII.GetString(next.Payload));
+        }
+
+        [Fact]
+        public void RepliesAreGroupedByAcknowledgmentNumberAndDroppedAfterTenMinutes()
+        {
+            byte[] a = Amf.Reply("chara_data", Amf.O("chara_name", "a"));
+            byte[] b = Amf.Reply("chara_data", Amf.O("chara_name", "b"));
+            var list = new DatagramList();
+            list.AddSegment(Segment(1, HttpReply(a, null), ack: 111));
+            list.AddSegment(Segment(1, HttpReply(b, null), ack: 222));
+            // Content-Length not reached: the FIN does not complete it.
+            byte[] cut = HttpReply(a, null);
+            list.AddSegment(Segment(1, cut.Take(cut.Length - 10).ToArray(), ack: 333));
+            list.AddSegment(Segment(500, new byte[0], fin: true, ack: 222));
+            list.AddSegment(Segment(500, new byte[0], fin: true, ack: 333));
+            list.SeekComplete();
+
+            Assert.Equal(1, NMConsole.DataCount);
+            Assert.Equal(b, NMConsole.DataDequeue().Payload);
+            Assert.Equal(new uint[] { 111, 333 }, list.PartialDatagrams.Select(d => d.AcknowledgmentNumber));
+
+            list.PartialDatagrams[0].Time = DateTime.Now - TimeSpan.FromMinutes(11);
+            list.SeekComplete();
+            Assert.Equal(new uint[] { 333 }, list.PartialDatagrams.Select(d => d.AcknowledgmentNumber));
+        }
     }
 }

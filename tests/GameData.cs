@@ -13,6 +13,13 @@ namespace LowMonitor.Tests
         /// <summary>Writes the three tables in Shift-JIS and loads them as the window does.</summary>
         public static void LoadTables(string[] boss = null, string[] equip = null, string[] card = null)
         {
+            WriteTables(boss, equip, card);
+            Assert.True(LoWDataStatic.LoadCsvFiles());
+            Helpers.DrainConsole();
+        }
+
+        public static void WriteTables(string[] boss, string[] equip, string[] card)
+        {
             string dir = Helpers.TempDir();
             Helpers.WriteCsv(dir, "boss.csv", boss ?? new[] { "#boss", Base + "火竜,火,0,5,なし,竜,20,20000,3000,150,120" });
             Helpers.WriteCsv(dir, "equip.csv", equip ?? new[] { "#equip", Base + "鉄の斧,無,0,右手,剣,0,1,5,5,400,0,0,0" });
@@ -23,11 +30,9 @@ namespace LowMonitor.Tests
                 Base + "剣士_2,無,0,20,SR,2,5,10,物,60,300,10,10,150,300,0.05,0.05",
             });
             Helpers.SetExeDir(dir);
-            Assert.True(LoWDataStatic.LoadCsvFiles());
-            Helpers.DrainConsole();
         }
 
-        public static Amf.Obj Card(string name, string cls, int setFlg, int atk, int satk)
+        public static Amf.Obj CardData(string name, string cls, int setFlg, int atk, int satk)
         {
             return Amf.O("card_name", name, "class", cls, "card_lv", 10, "set_flg", setFlg, "setcost", 5,
                 "card_type", 1, "sp", 80, "card_per", 300, "critical", 10, "balance", 15,
@@ -44,7 +49,7 @@ namespace LowMonitor.Tests
                                 "force", Amf.O("now", 3, "max", 5, "next_up", 50)),
                 "parameter", Amf.O("atk", 320, "mag", 90, "def", 150, "rst", 110, "balance", 10, "critical", 15, "sp", 240),
                 "equip", Amf.O("r_hand", Amf.O("item_name", "鋼の剣+3", "item_type", 1, "atk", 240)),
-                "setcard", new object[] { Card("炎の剣士", "1", 1, 180, 420), Card("氷の魔導士", "2", 2, 160, 380) });
+                "setcard", new object[] { CardData("炎の剣士", "1", 1, 180, 420), CardData("氷の魔導士", "2", 2, 160, 380) });
         }
 
         public static void ReceiveMe()

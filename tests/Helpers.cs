@@ -129,6 +129,12 @@ namespace LowMonitor.Tests
             return Archive(body);
         }
 
+        /// <summary>The AMF object the program reads back from obj.</summary>
+        public static NetMonitor.AmfFormat.AmfObjectData Parse(Obj obj)
+        {
+            return (NetMonitor.AmfFormat.AmfObjectData)NetMonitor.AmfFormat.Amf0Reader.ReadAmf0(Archive(obj)).Messages[0].Data;
+        }
+
         /// <summary>Version 0, one header with a value, one message whose value is body.</summary>
         public static byte[] Archive(object body)
         {

@@ -41,9 +41,9 @@ namespace LowMonitor.Tests
             MainData.ReceiveData(Amf.Reply("chara_data", Amf.O("chara_name", "見習い勇者")), DateTime.Now);
             MainData.ReceiveData(Amf.Reply("charisma", 40, "card", new object[]
             {
-                Card("控えの弓兵", "1", 0, 90, 150),
-                Card("氷の魔導士", "2", 2, 160, 380),
-                Card("炎の剣士", "1", 1, 180, 420),
+                CardData("控えの弓兵", "1", 0, 90, 150),
+                CardData("氷の魔導士", "2", 2, 160, 380),
+                CardData("炎の剣士", "1", 1, 180, 420),
             }), DateTime.Now);
 
             Assert.Equal(3, MainData.CardList.Count);
@@ -127,7 +127,7 @@ namespace LowMonitor.Tests
             MainData.ReceiveData(Amf.Reply(
                 "battle", Amf.O("attack", new object[] { Attack(0, 300), Attack(1, 180) },
                                 "e_attack", new object[] { Attack(0, 0) }),
-                "setcards", Amf.O("setcard", new object[] { Card("炎の剣士", "1", 1, 180, 420) }),
+                "setcards", Amf.O("setcard", new object[] { CardData("炎の剣士", "1", 1, 180, 420) }),
                 "win", true), DateTime.Now);
 
             Assert.Equal(4, NMConsole.FocusTab);

@@ -64,5 +64,28 @@ namespace LowMonitor.Tests
                 window.Close();
             }
         }
+
+        [Fact]
+        public void CompactModeShowsOnlyTheTopStripAndTopKeepsTheWindowAbove()
+        {
+            using (var window = Helpers.OpenWindow())
+            {
+                var tabs = Helpers.Field<TabControl>(window, "tabControl");
+                var compact = Helpers.Field<CheckBox>(window, "checkBoxMinMode");
+                int full = window.Height;
+
+                compact.Checked = true;
+                Assert.Equal(full - (tabs.Height + 6), window.Height);
+                Assert.False(tabs.Visible);
+
+                compact.Checked = false;
+                Assert.Equal(full, window.Height);
+                Assert.True(tabs.Visible);
+
+                Helpers.Field<CheckBox>(window, "checkBoxTopMost").Checked = true;
+                Assert.True(window.TopMost);
+                window.Close();
+            }
+        }
     }
 }
