@@ -30,6 +30,28 @@ namespace LowMonitor.Tests
         }
 
         [Fact]
+        public void ASecondCopyUnderTheRuntimeIsSeen()
+        {
+            Assert.False(BravaLix._Library.Sys.PrevInstance());
+            // A process named like the runtime whose command line names this exe, as
+            // "mono LowMonitor.exe" does.
+            string runtime = Helpers.TempDir() + "mono-copy";
+            File.Copy("/bin/sh", runtime);
+            using (var copy = System.Diagnostics.Process.Start(runtime, "-c \"sleep 10; true\" " + BravaLix._Library.Sys.ExeName))
+            {
+                System.Threading.Thread.Sleep(300);
+                try
+                {
+                    Assert.True(BravaLix._Library.Sys.PrevInstance());
+                }
+                finally
+                {
+                    copy.Kill();
+                }
+            }
+        }
+
+        [Fact]
         public void StartWithoutConfigQuits()
         {
             Helpers.SetExeDir(Helpers.TempDir());

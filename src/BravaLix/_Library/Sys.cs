@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
@@ -18,12 +19,25 @@ namespace BravaLix._Library
         }
 
         /// <summary>
-        /// True when another process with the same process name is already running.
+        /// True when another process with the same process name is already running, or, under
+        /// Mono, a runtime process whose command line names this exe.
         /// </summary>
         public static bool PrevInstance()
         {
             string My = Process.GetCurrentProcess().ProcessName;
             if (Process.GetProcessesByName(My).Length > 1) { return true; }
+            // Mono names another copy after the runtime, so its command line is read instead.
+            int self = Process.GetCurrentProcess().Id;
+            foreach (Process p in Process.GetProcesses())
+            {
+                string cmdline = "/proc/" + p.Id + "/cmdline";
+                try
+                {
+                    if (p.Id != self && p.ProcessName.StartsWith("mono") && File.Exists(cmdline)
+                        && Array.Exists(File.ReadAllText(cmdline).Split('\0'), arg => Path.GetFileName(arg) == ExeName)) { return true; }
+                }
+                catch { }
+            }
             return false;
         }
     }
