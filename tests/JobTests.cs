@@ -44,12 +44,14 @@ namespace LowMonitor.Tests
                 CardData("控えの弓兵", "1", 0, 90, 150),
                 CardData("氷の魔導士", "2", 2, 160, 380),
                 CardData("炎の剣士", "1", 1, 180, 420),
+                // Add values and a level without server totals: rebuilt from the table row.
+                Amf.O("card_id", 601, "card_name", "剣士", "class", "1", "card_lv", 8, "set_flg", 3, "add_atk", 5, "add_satk", 6),
             }), DateTime.Now);
 
-            Assert.Equal(3, MainData.CardList.Count);
+            Assert.Equal(4, MainData.CardList.Count);
             Assert.Contains("Card [0] : 炎の剣士:lv = 10:サーバー値", Tab(0));
             Assert.Contains("Card [1] : 氷の魔導士+:lv = 10:サーバー値", Tab(0));
-            Assert.Contains("Card [2] : null", Tab(0));
+            Assert.Contains("Card [2] : 剣士:lv = 8:計算値", Tab(0));
         }
 
         [Fact]

@@ -360,8 +360,8 @@ namespace NetMonitor.LoW
                 }
             }
             // The returned card is rebuilt from static data, so StParam comes from the CSV rather
-            // than the packet, and card_id and the flags are not carried over. The growth count is
-            // card_lv - 1, so a level 1 card passes 0.
+            // than the packet; of the sent flags only set_flg is carried over, so a deck card keeps
+            // its slot. The growth count is card_lv - 1, so a level 1 card passes 0.
             if (flag && flag2)
             {
                 if (staticData != null)
@@ -369,6 +369,7 @@ namespace NetMonitor.LoW
                     card2 = new Card(staticData);
                     card2.card_lv = card.card_lv;
                     card2.AddParam = card.AddParam;
+                    card2.set_flg = card.set_flg;
                     card = card2;
                     card.CardParam = (card.StParam + card.AddParam).Growth(staticData.GRate, card.card_lv - 1);
                     card.Info = CardInfo.Calculated;
@@ -383,11 +384,9 @@ namespace NetMonitor.LoW
                 card.Info = CardInfo.Unknown;
                 return card;
             }
-            if (flag2)
-            {
-                return staticData.CreateBestCard(card.card_lv);
-            }
-            return staticData.CreateBestCard(-1);
+            card2 = staticData.CreateBestCard(flag2 ? card.card_lv : -1);
+            if (card2 != null) { card2.set_flg = card.set_flg; }
+            return card2;
         }
 
         public override string ToString()
