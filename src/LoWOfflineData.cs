@@ -515,7 +515,7 @@ namespace NetMonitor
                                 {
                                     Card c = Card.FromAmfObject(card as AmfFormat.AmfObjectData, null);
                                     if (c != null) { CardList.Add(c); }
-                                    if (c.set_flg > 0) { my_cards[c.set_flg - 1] = c; }
+                                    if (c != null && c.set_flg > 0) { my_cards[c.set_flg - 1] = c; }
                                 }
                                 if (Me.UpdateSetcard(my_cards))
                                 {

@@ -205,6 +205,8 @@ namespace NetMonitor
             }
             catch (Exception e)
             {
+                // Start may throw after deviceOpend was set; the timer must not use the null capture.
+                this.deviceOpend = false;
                 NMConsole.Quit("キャプチャデバイスのオープンに失敗しました", e.GetType().ToString());
                 capture = null;
             }

@@ -4,7 +4,9 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using NetMonitor.LoW;
 using NetMonitor.Network;
 using NetMonitor.View;
@@ -115,6 +117,11 @@ namespace LowMonitor.Tests
             TCPSegment next = Segment(100, Encoding.ASCII.GetBytes("more body"));
             Assert.False(next.HasHttpHeader);
             Assert.Equal("more body", Encoding.ASCII.GetString(next.Payload));
+
+            // Fewer than four bytes cannot start a header.
+            TCPSegment shortOne = Segment(200, new byte[] { (byte)'H' });
+            Assert.False(shortOne.HasHttpHeader);
+            Assert.Equal(new byte[] { (byte)'H' }, shortOne.Payload);
         }
 
         [Fact]
@@ -139,6 +146,62 @@ namespace LowMonitor.Tests
             list.PartialDatagrams[0].Time = DateTime.Now - TimeSpan.FromMinutes(11);
             list.SeekComplete();
             Assert.Equal(new uint[] { 333 }, list.PartialDatagrams.Select(d => d.AcknowledgmentNumber));
+        }
+
+        [Fact]
+        public void QueuesPassEveryItemFromTheCaptureThreadToTheForm()
+        {
+            const int n = 100000;
+            var capture = new Thread(() =>
+            {
+                for (int i = 0; i < n; i++)
+                {
+                    NMConsole.TextEnqueue("line", TextType.Network);
+                    NMConsole.DataEnqueue(new Datagram());
+                }
+            });
+            capture.Start();
+            int lines = 0, datas = 0;
+            while (capture.IsAlive || NMConsole.TextCount > 0 || NMConsole.DataCount > 0)
+            {
+                if (NMConsole.TextCount > 0 && NMConsole.TextDequeue().EndsWith(":Network :line")) lines++;
+                if (NMConsole.DataCount > 0 && NMConsole.DataDequeue() != null) datas++;
+            }
+            Assert.Equal((n, n), (lines, datas));
+        }
+
+        /// <summary>
+        /// With no target server set, the live capture takes the replies of any server to this
+        /// machine: here one from a server on 127.0.0.2, read by a client on 127.0.0.1.
+        /// </summary>
+        [Fact]
+        public void LiveCaptureWithoutATargetTakesAnyServersReply()
+        {
+            byte[] amf = Amf.Reply("chara_data", Amf.O("chara_name", "live"));
+            var server = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+            server.Start();
+            using (var capture = new PacketCapture())
+            {
+                capture.SetIP(null, "127.0.0.1");
+                capture.Open();
+                capture.Start();
+                Thread.Sleep(500);
+                using (var client = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    client.Connect((IPEndPoint)server.LocalEndpoint);
+                    using (TcpClient accepted = server.AcceptTcpClient())
+                    {
+                        byte[] reply = HttpReply(amf, null);
+                        accepted.GetStream().Write(reply, 0, reply.Length);
+                        accepted.Client.Shutdown(SocketShutdown.Send);
+                        client.GetStream().CopyTo(Stream.Null);
+                    }
+                }
+                for (int i = 0; i < 100 && NMConsole.DataCount == 0; i++) Thread.Sleep(50);
+            }
+            server.Stop();
+            Assert.Equal(1, NMConsole.DataCount);
+            Assert.Equal(amf, NMConsole.DataDequeue().Payload);
         }
     }
 }

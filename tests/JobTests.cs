@@ -46,6 +46,8 @@ namespace LowMonitor.Tests
                 CardData("炎の剣士", "1", 1, 180, 420),
                 // Add values and a level without server totals: rebuilt from the table row.
                 Amf.O("card_id", 601, "card_name", "剣士", "class", "1", "card_lv", 8, "set_flg", 3, "add_atk", 5, "add_satk", 6),
+                // No class: not a card the program can read, and passed over.
+                Amf.O("card_id", 602, "card_name", "名無し", "set_flg", 0),
             }), DateTime.Now);
 
             Assert.Equal(4, MainData.CardList.Count);

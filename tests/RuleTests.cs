@@ -127,6 +127,22 @@ namespace LowMonitor.Tests
         }
 
         [Fact]
+        public void EquipmentKeepsItsSlotAndTheRecordsOwnFields()
+        {
+            LoadTables();
+            Equipment[] equip = Equipment.EquipFromAmfObject(Amf.Parse(Amf.O(
+                "body", Amf.O("item_name", "革の鎧", "def", 30),
+                "r_hand", Amf.O("item_name", "鉄の斧", "item_id", "77", "plus", 2, "lock", true, "equip", true, "trade_flg", 1))));
+
+            Assert.Equal(EquipmentArea.body, equip[2].area);
+            // Stats from the table, grown by the record's plus (400 and twice 5%); the rest from the record.
+            Equipment axe = equip[0];
+            Assert.Equal(EquipmentInfo.Calculated, axe.Info);
+            Assert.Equal(440, axe.Param.atk);
+            Assert.Equal(("77", 2, true, true, 1), (axe.item_id, axe.plus, axe.lock_flg, axe.equip, axe.trade_flg));
+        }
+
+        [Fact]
         public void CalcMpIsTheChanceThatTheCardsSkillsCostMoreThanTheMp()
         {
             var chara = new Chara();
@@ -164,6 +180,10 @@ namespace LowMonitor.Tests
             Assert.Equal(1.2, E(Element.Earth, 20).GetAffinity(E(Element.Water, 30)));
             Assert.Equal(-1.3, E(Element.Earth, 20).GetAffinity(E(Element.Wind, 30)));
             Assert.Equal(0.0, E(Element.Earth, 20).GetAffinity(E(Element.Fire, 30)));
+
+            // The element weak to this one is the one it beats.
+            Assert.Equal(Element.Water, E(Element.Earth, 20).GetWeekElement());
+            Assert.Equal(Element.Earth, E(Element.Wind, 20).GetWeekElement());
         }
 
         [Fact]

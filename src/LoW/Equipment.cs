@@ -109,6 +109,7 @@ namespace NetMonitor.LoW
                 plus = int.Parse(name.Substring(index + 1));
             }
             Equipment eqData = new Equipment(name2, plus);
+            eqData.area = area;
 
             EquipmentStatic data = LoWDataStatic.GetEquipData(name2);
             
@@ -178,7 +179,13 @@ namespace NetMonitor.LoW
                     eqData.Info = EquipmentInfo.Unknown;
                     return eqData;
                 }
-                eqData = new Equipment(data, plus);
+                // Stats come from the table; the record's own id, flags and plus are kept.
+                Equipment record = eqData;
+                eqData = new Equipment(data, record.plus);
+                eqData.item_id = record.item_id;
+                eqData.lock_flg = record.lock_flg;
+                eqData.equip = record.equip;
+                eqData.trade_flg = record.trade_flg;
                 eqData.Info = EquipmentInfo.Calculated;
                 return eqData;
             }

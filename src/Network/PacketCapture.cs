@@ -103,7 +103,8 @@ namespace NetMonitor.Network
 
         /// <summary>
         /// Call before Open: Open uses localIP to choose the device, and OnPacketArrival compares
-        /// against both addresses. A null local lets Open pick the first IPv4 address.
+        /// against both addresses. A null local lets Open pick the first IPv4 address; a null target
+        /// takes the segments of any sender.
         /// </summary>
         public void SetIP(string target, string local)
         {
@@ -139,7 +140,7 @@ namespace NetMonitor.Network
             if (tcpPacket.Synchronize) return;
             // Only server-to-local traffic is kept, so every datagram is a server reply.
             if (ipPacket.DestinationAddress.ToString() != localIP.ToString()) return;
-            if (ipPacket.SourceAddress.ToString() != targetServer.ToString()) return;
+            if (targetServer != null && ipPacket.SourceAddress.ToString() != targetServer.ToString()) return;
             list.AddSegment(new TCPSegment(tcpPacket, time));
             // Sweeping after each packet hands finished replies on at once and clears stale ones.
             list.SeekComplete();

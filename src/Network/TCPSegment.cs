@@ -53,7 +53,7 @@ namespace NetMonitor.Network
             }
 
             byte[] payloadBytes = tcpPacket.ParentPacket.Bytes;
-            if (payloadBytes != null && payloadBytes.Length > 4 &&
+            if (payloadBytes != null && payloadBytes.Length >= curPos + 4 &&
                 payloadBytes[curPos] == 'H' && payloadBytes[curPos + 1] == 'T' && payloadBytes[curPos + 2] == 'T' && payloadBytes[curPos + 3] == 'P')
             {
                 int hHeaderLength = 0;

@@ -5,8 +5,8 @@ using System.Text;
 namespace NetMonitor.View
 {
     /// <summary>
-    /// Shared state between the capture side and the form; the queues are plain Queue&lt;T&gt;, and
-    /// volatile covers only the references.
+    /// Shared state between the capture side and the form; the queues are plain Queue&lt;T&gt;, each
+    /// used only under a lock on itself, and volatile covers only the references.
     /// </summary>
     static class NMConsole
     {
@@ -16,13 +16,13 @@ namespace NetMonitor.View
         private static volatile Queue<string> lines = new Queue<string>();
         public static int TextCount
         {
-            get { return lines.Count; }
+            get { lock (lines) return lines.Count; }
         }
 
         private static volatile Queue<Network.Datagram> datas = new Queue<Network.Datagram>();
         public static int DataCount
         {
-            get { return datas.Count; }
+            get { lock (datas) return datas.Count; }
         }
 
         public static volatile int FocusTab;
@@ -52,7 +52,7 @@ namespace NetMonitor.View
         /// </summary>
         public static string TextDequeue()
         {
-            return lines.Dequeue();
+            lock (lines) return lines.Dequeue();
         }
 
         public static void TextEnqueue(string str, TextType type)
@@ -84,12 +84,12 @@ namespace NetMonitor.View
                     enqStr.Append("????????:"); break;
             }
             enqStr.Append(str);
-            lines.Enqueue(enqStr.ToString());
+            lock (lines) lines.Enqueue(enqStr.ToString());
         }
 
         internal static void DataEnqueue(Network.Datagram data)
         {
-            datas.Enqueue(data);
+            lock (datas) datas.Enqueue(data);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace NetMonitor.View
         /// </summary>
         public static Network.Datagram DataDequeue()
         {
-            return datas.Dequeue();
+            lock (datas) return datas.Dequeue();
         }
     }
 }

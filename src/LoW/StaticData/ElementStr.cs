@@ -21,13 +21,13 @@ namespace NetMonitor.LoW.StaticData
                 case Element.None:
                     return Element.None;
                 case Element.Earth:
-                    return Element.Wind;
-                case Element.Water:
-                    return Element.Earth;
-                case Element.Fire:
                     return Element.Water;
-                case Element.Wind:
+                case Element.Water:
                     return Element.Fire;
+                case Element.Fire:
+                    return Element.Wind;
+                case Element.Wind:
+                    return Element.Earth;
             }
             return Element.None;
         }
