@@ -295,22 +295,21 @@ namespace NetMonitor
 
         private void buttonTest_Click(object sender, EventArgs e)
         {
-            StreamWriter sw = new StreamWriter(Program.ExeDir + "amf\\test3.txt", false, Encoding.GetEncoding("SHIFT-JIS"));
+            using (StreamWriter sw = new StreamWriter(Program.ExeDir + "amf\\test3.txt", false, Encoding.GetEncoding("SHIFT-JIS")))
+            {
+                List<Amf0Archive> amfList = new List<Amf0Archive>();
 
-            List<Amf0Archive> amfList = new List<Amf0Archive>();
+                string[] filePathList = Directory.GetFiles(Program.ExeDir, "*.amf");
+                foreach(string path in filePathList) {
+                    Amf0Archive amf;
+                    using (FileStream fs = new FileStream(path, FileMode.Open))
+                        amf = Amf0Reader.ReadAmf0(fs);
+                    amfList.Add(amf);
 
-            string[] filePathList = Directory.GetFiles(Program.ExeDir, "*.amf");
-            foreach(string path in filePathList) {
-                FileStream fs = new FileStream(path, FileMode.Open);
-                Amf0Archive amf = Amf0Reader.ReadAmf0(fs);
-                fs.Close();
-                amfList.Add(amf);
-
-                sw.WriteLine(path);
-                amf.Messages[0].Data.Write(sw, 0, 999);
+                    sw.WriteLine(path);
+                    amf.Messages[0].Data.Write(sw, 0, 999);
+                }
             }
-
-            sw.Close();
         }
 
         /// <summary>

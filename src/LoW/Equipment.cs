@@ -47,7 +47,7 @@ namespace NetMonitor.LoW
             if (x == null || y == null) return false;
             if (x.item_name != y.item_name) return false;
             if (x.plus != y.plus) return false;
-            if (x.Info == y.Info) return true;
+            if (x.Info != y.Info) return true;
             if (x.Param != y.Param) return false; // 実質の比較
             return true;
         }
@@ -80,7 +80,7 @@ namespace NetMonitor.LoW
                 if (index >= 0)
                 {
                     AmfObjectData local_obj=mem.Value as AmfObjectData;
-                    if (local_obj == null && mem.Value is AmfArrayData)
+                    if (local_obj == null && mem.Value is AmfArrayData && (mem.Value as AmfArrayData).Array.Length > 0)
                         local_obj = ((mem.Value as AmfArrayData).Array[0]
                             as AmfObjectData);
                     if (local_obj != null)

@@ -74,7 +74,9 @@ namespace NetMonitor.Network
                             break;
                         // Counts one terminator byte per line, and characters rather than bytes,
                         // so with CRLF endings or multi-byte text this lands short of the blank
-                        // line; the scan below moves on to it.
+                        // line; the scan below moves on to it. With LF-only endings the count is
+                        // exact, so one byte is taken off below for the scan to see the last
+                        // header line's end before the blank line.
                         hHeaderLength += 1 + str.Length;
 
                         if (str.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase))
@@ -96,7 +98,7 @@ namespace NetMonitor.Network
                     }
                 }
                 HasHttpHeader = true;
-                curPos += hHeaderLength;
+                curPos += hHeaderLength - 1;
 
                 // Advances to just past two line ends in a row (CRLF, or a lone CR or LF, each
                 // count as one), which is the blank line ending the header. Example:

@@ -34,9 +34,10 @@ namespace NetMonitor.Setting
         {
             string path = Program.ExeDir + "LowMonitor.config";
             XmlSerializer serializer = new XmlSerializer(typeof(Config));
-            FileStream stream = new FileStream(path, FileMode.Create);
-            serializer.Serialize(stream, Instance);
-            stream.Close();
+            using (FileStream stream = new FileStream(path, FileMode.Create))
+            {
+                serializer.Serialize(stream, Instance);
+            }
         }
 
         public static void Load()
@@ -44,10 +45,10 @@ namespace NetMonitor.Setting
             string path = Program.ExeDir + "LowMonitor.config";
             XmlSerializer serializer = new XmlSerializer(typeof(Config));
             // Throws if the file is missing; Instance then keeps its previous value.
-            FileStream stream = new FileStream(path, FileMode.Open);
-
-            Instance = (Config)(serializer.Deserialize(stream));
-            stream.Close();
+            using (FileStream stream = new FileStream(path, FileMode.Open))
+            {
+                Instance = (Config)(serializer.Deserialize(stream));
+            }
         }
     }
 }

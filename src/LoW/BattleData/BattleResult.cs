@@ -66,8 +66,8 @@ namespace NetMonitor.LoW.BattleData
                 case LBossGoal.Reward:
                 {
                     int num2 = ideal.lboss.req_damage - (ideal.lboss.my_damage + num);
-                    // Only a negative remainder counts as reaching the line.
-                    if (num2 < 0)
+                    // A remainder of zero or less counts as reaching the line.
+                    if (num2 <= 0)
                     {
                         this.TextBoxText = "[大ボスログ] 報酬ライン達成";
                     }

@@ -355,7 +355,7 @@ namespace NetMonitor.LoW.BattleData
             }
             // If the lowest possible total already covers what is left, one battle always
             // suffices.
-            if (rewardLeft < damage[4].Min)
+            if (rewardLeft <= damage[4].Min)
             {
                 ave_AtkNum = double.NegativeInfinity;
                 calced = true;
