@@ -678,7 +678,7 @@ namespace NetMonitor
                             if (data != null)
                             {
                                 boss = new LBoss(data);
-                                boss.UpdateDate(obj, update);
+                                boss.UpdateData(obj, update);
                                 return boss;
                             }
                         }
@@ -688,7 +688,7 @@ namespace NetMonitor
                 boss = new LBoss(name, max_hp);
                 if (!string.IsNullOrEmpty(name) && max_hp > 0)
                 {// 仮にdictionaryに入ってなかったら暫定キャラクタで記録
-                    boss.UpdateDate(obj, update);
+                    boss.UpdateData(obj, update);
                 }
                 {
                     boss.Info = LBossInfo.Unknown;
@@ -702,7 +702,7 @@ namespace NetMonitor
 
             #region アクセッサ
 
-            public void UpdateDate(AmfFormat.AmfObjectData obj, DateTime update)
+            public void UpdateData(AmfFormat.AmfObjectData obj, DateTime update)
             {
                 lastUpdate = update;
                 bool log = false;

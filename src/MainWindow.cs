@@ -25,7 +25,7 @@ namespace NetMonitor
         /// Volatile because the capture thread sets this and the UI timer reads it. The timer
         /// touches capture only after seeing it true.
         /// </summary>
-        volatile bool deviceOpend = false;
+        volatile bool deviceOpened = false;
 
         public MainWindow()
         {
@@ -40,8 +40,8 @@ namespace NetMonitor
             catch
             {
                 NMConsole.Quit("configの読み込みに失敗", "configエラー");
-                // Stops with capture null and deviceOpend false, so the timer never reaches the
-                // capture-dependent code below its deviceOpend check.
+                // Stops with capture null and deviceOpened false, so the timer never reaches the
+                // capture-dependent code below its deviceOpened check.
                 return;
             }
 
@@ -91,7 +91,7 @@ namespace NetMonitor
             if (NMConsole.Error)
             {
                 timer.Enabled = false;
-                if (deviceOpend && capture.captureRunning)
+                if (deviceOpened && capture.captureRunning)
                     capture.Stop();
 
                 if (this.Created)
@@ -147,7 +147,7 @@ namespace NetMonitor
             }
 
             // Open may still be running, or may have failed and left capture null.
-            if (this.deviceOpend == false)
+            if (this.deviceOpened == false)
                 return;
 
             if (capture.captureRunning)
@@ -176,7 +176,7 @@ namespace NetMonitor
                 this.capture.Open();
                 // Set before Start, so a tick in between sees an open but stopped device and
                 // enables Go.
-                this.deviceOpend = true;
+                this.deviceOpened = true;
 
                 // ログ
                 StringBuilder log = new StringBuilder();
@@ -194,7 +194,7 @@ namespace NetMonitor
             {
                 NMConsole.Quit("動作に必要なdllが見つかりませんでした\n" +
                     "Winpcapが正しくインストールされていることを確認してください", "DllNotFoundException");
-                // deviceOpend stays false, so the timer never uses the null capture.
+                // deviceOpened stays false, so the timer never uses the null capture.
                 capture = null;
             }
             catch (FileNotFoundException)
@@ -205,8 +205,8 @@ namespace NetMonitor
             }
             catch (Exception e)
             {
-                // Start may throw after deviceOpend was set; the timer must not use the null capture.
-                this.deviceOpend = false;
+                // Start may throw after deviceOpened was set; the timer must not use the null capture.
+                this.deviceOpened = false;
                 NMConsole.Quit("キャプチャデバイスのオープンに失敗しました", e.GetType().ToString());
                 capture = null;
             }
@@ -288,7 +288,7 @@ namespace NetMonitor
 
                 byte[] data = File.ReadAllBytes(path);
                 // Goes straight to MainData with the current time, bypassing the queue and the
-                // deviceOpend check.
+                // deviceOpened check.
                 MainData.ReceiveData(data, DateTime.Now);
             }
         }

@@ -182,8 +182,8 @@ namespace LowMonitor.Tests
             Assert.Equal(0.0, E(Element.Earth, 20).GetAffinity(E(Element.Fire, 30)));
 
             // The element weak to this one is the one it beats.
-            Assert.Equal(Element.Water, E(Element.Earth, 20).GetWeekElement());
-            Assert.Equal(Element.Earth, E(Element.Wind, 20).GetWeekElement());
+            Assert.Equal(Element.Water, E(Element.Earth, 20).GetWeakElement());
+            Assert.Equal(Element.Earth, E(Element.Wind, 20).GetWeakElement());
         }
 
         [Fact]

@@ -106,7 +106,7 @@ namespace NetMonitor.AmfFormat
             return result_object;
         }
 
-        private static AmfObjectMember ReadObjectMenberData(BigendianReader reader)
+        private static AmfObjectMember ReadObjectMemberData(BigendianReader reader)
         {
             if (reader.BaseStream.Position>=reader.BaseStream.Length)
                 return new AmfObjectMember("",new AmfStringData(""));

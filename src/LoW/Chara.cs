@@ -120,8 +120,8 @@ namespace NetMonitor.LoW
         /// </summary>
         public bool UpdateData(AmfObjectData obj, DateTime updateTime)
         {
-            bool retBool = false;
-            int retInt = 0;
+            bool isChanged = false;
+            int newLv = 0;
             foreach (AmfObjectMember mem in obj.Members)
             {
                 switch (mem.Key)
@@ -129,23 +129,23 @@ namespace NetMonitor.LoW
                     case "chara_id":
                         if (chara_id == null || chara_id != mem.Value.GetStrValue())
                         {
-                            retBool = true;
+                            isChanged = true;
                             chara_id = mem.Value.GetStrValue();
                         }
                         break;
                     case "chara_name":
                         if (chara_name == null || chara_name != mem.Value.GetStrValue())
                         {
-                            retBool = true;
+                            isChanged = true;
                             chara_name = mem.Value.GetStrValue();
                         }
                         break;
                     case "lv":
-                        retInt = mem.Value.GetIntValue();
-                        if (lv != retInt)
+                        newLv = mem.Value.GetIntValue();
+                        if (lv != newLv)
                         {
-                            retBool = true;
-                            lv = retInt;
+                            isChanged = true;
+                            lv = newLv;
                         }
                         break;
                     case "setcard":
@@ -155,17 +155,17 @@ namespace NetMonitor.LoW
                         Card[] newCards = Card.SetcardFromAmfArray((AmfArrayData)mem.Value, arrSpeCards);
                         if (!Card.Consistent(setcard, newCards))
                         {
-                            retBool = true;
+                            isChanged = true;
                         }
-                        // The result is ignored here; retBool is set only by the consistency check
-                        // above.
+                        // The result is ignored here; isChanged is set only by the consistency
+                        // check above.
                         UpdateSetcard(newCards);
                         break;
                     case "equip":
                         Equipment[] newEquip = Equipment.EquipFromAmfObject((AmfObjectData)mem.Value);
                         if (!Equipment.Consistent(equip, newEquip))
                         {
-                            retBool = true;
+                            isChanged = true;
                             equip = newEquip;
                         }
                         break;
@@ -215,7 +215,7 @@ namespace NetMonitor.LoW
                         break;
                 }
             }
-            return retBool;
+            return isChanged;
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace NetMonitor.LoW
 
         internal string MyData()
         {
-            int defR = 0;
+            int bossPower = 0;
             StringBuilder sb = new StringBuilder();
             if (chara_name == null || chara_name.Length == 0)
             {
@@ -308,7 +308,7 @@ namespace NetMonitor.LoW
             sb.Append(Environment.NewLine);
             // Boss damage estimate is four times the larger of atk and mag, plus each set card's
             // atk and satk.
-            defR += Math.Max(Param.atk, Param.mag) * 4;
+            bossPower += Math.Max(Param.atk, Param.mag) * 4;
             for (int i = 0; i < equip.Length; i++)
             {
                 sb.Append("Equip[" + i.ToString() + "] : ");
@@ -330,8 +330,8 @@ namespace NetMonitor.LoW
                 if (setcard[i] != null)
                 {
                     sb.Append(setcard[i].ToString());
-                    defR += setcard[i].CardParam.atk;
-                    defR += setcard[i].CardParam.satk;
+                    bossPower += setcard[i].CardParam.atk;
+                    bossPower += setcard[i].CardParam.satk;
                     if (setcard[i].Info != CardInfo.Complete && setcard[i].Info != CardInfo.Calculated)
                     {
                         cardInfoComplete = false;
@@ -343,7 +343,7 @@ namespace NetMonitor.LoW
                 }
                 sb.Append(Environment.NewLine);
             }
-            sb.Append(string.Format("対クエストボス火力:{0,6}", defR));
+            sb.Append(string.Format("対クエストボス火力:{0,6}", bossPower));
             sb.Append(Environment.NewLine);
             if (!cardInfoComplete)
             {

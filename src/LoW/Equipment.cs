@@ -101,17 +101,17 @@ namespace NetMonitor.LoW
             string name=item_name.s;
             int index = name.IndexOf('+');
 
-            string name2 = name;
+            string baseName = name;
             int plus = 0;
             if (0 < index)
             {
-                name2 = name.Substring(0, index).Trim();
+                baseName = name.Substring(0, index).Trim();
                 plus = int.Parse(name.Substring(index + 1));
             }
-            Equipment eqData = new Equipment(name2, plus);
+            Equipment eqData = new Equipment(baseName, plus);
             eqData.area = area;
 
-            EquipmentStatic data = LoWDataStatic.GetEquipData(name2);
+            EquipmentStatic data = LoWDataStatic.GetEquipData(baseName);
             
             bool Param_flg=false;
             foreach (AmfObjectMember mem in obj.Members)

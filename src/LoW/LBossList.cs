@@ -48,19 +48,19 @@ namespace NetMonitor.LoW
             sb.Append(List.Count);
             sb.Append("件 ");
             int finalCnt = 0;
-            int weakCnt = 0;
+            int unreadCnt = 0;
             foreach (KeyValuePair<int, LBoss> pair in List)
             {
                 LBoss lb = pair.Value;
                 if (lb.myself || lb.Info == LBossInfo.None || lb.Info == LBossInfo.Unknown) continue;
-                if (!lb.readRecentDamage) weakCnt++;
+                if (!lb.readRecentDamage) unreadCnt++;
                 else if (lb.req_damage > lb.my_damage
                     && (lb.req_damage - lb.my_damage) <= (lb.hp - 1)) finalCnt++;
             }
-            if (weakCnt > 0)
+            if (unreadCnt > 0)
             {
                 sb.Append("未読");
-                sb.Append(weakCnt);
+                sb.Append(unreadCnt);
                 sb.Append("件 ");
             }
             if (finalCnt > 0)
@@ -85,7 +85,7 @@ namespace NetMonitor.LoW
                     if (List.ContainsKey(ld_id))
                     {
                         lb = List[ld_id];
-                        lb.UpdateDate(o_data, time);
+                        lb.UpdateData(o_data, time);
                     }
                     else
                     {
@@ -117,7 +117,7 @@ namespace NetMonitor.LoW
             if (List.ContainsKey(ld_id))
             {
                 lb = List[ld_id];
-                lb.UpdateDate(lboss_data,time);
+                lb.UpdateData(lboss_data,time);
                 return lb;
             }
             // ない場合は新しく作ってリストに載せる

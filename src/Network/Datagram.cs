@@ -63,7 +63,7 @@ namespace NetMonitor.Network
             // Never complete before FIN arrives, even if Content-Length is already reached.
             if (!FlagFIN) return false;
             
-            bool beHttpComp = false;
+            bool hasHttpHeader = false;
             int payloadLength = 0;
 
 
@@ -72,7 +72,7 @@ namespace NetMonitor.Network
                 if (seg.HasHttpHeader)
                 {
                     httph = seg.HttpHeader;
-                    beHttpComp = true;
+                    hasHttpHeader = true;
                 }
                 if (seg.Payload != null) payloadLength += seg.Payload.Length;
                 
@@ -80,7 +80,7 @@ namespace NetMonitor.Network
 
             // Needs a segment with an HTTP header and, across all segments, at least
             // Content-Length payload bytes.
-            if (!beHttpComp || httph.ContentLength > payloadLength) return false;
+            if (!hasHttpHeader || httph.ContentLength > payloadLength) return false;
 
             // Segments may arrive out of order; they are sorted before their payloads are joined.
             segments.Sort();

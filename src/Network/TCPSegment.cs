@@ -11,7 +11,7 @@ namespace NetMonitor.Network
     /// </summary>
     class TCPSegment : IComparable<TCPSegment>
     {
-        public DateTime RecievedTime;
+        public DateTime ReceivedTime;
         public bool HasHttpHeader;
         public HttpHeader HttpHeader;
         public byte[] Payload;
@@ -21,7 +21,7 @@ namespace NetMonitor.Network
 
         public TCPSegment(TcpPacket tcpPacket, DateTime time)
         {
-            RecievedTime = time;
+            ReceivedTime = time;
             SequenceNumber = tcpPacket.SequenceNumber;
             // The acknowledgment field only carries a value when the ACK flag is set; otherwise it
             // is stored as 0.
@@ -155,9 +155,9 @@ namespace NetMonitor.Network
             }
         }
 
-        public int CompareTo(TCPSegment rother)
+        public int CompareTo(TCPSegment other)
         {
-            return SequenceNumber.CompareTo(rother.SequenceNumber);
+            return SequenceNumber.CompareTo(other.SequenceNumber);
         }
 
         public override string ToString()

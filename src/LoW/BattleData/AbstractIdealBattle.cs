@@ -24,28 +24,28 @@ namespace NetMonitor.LoW.BattleData
         // SimulateCount : シミュレーション回数
         protected int[] m_DamageSimulate(int SimulateCount, Chara chara, BParameter defParam)
         {
-            MTRandom Random = new MTRandom();
+            MTRandom random = new MTRandom();
 
-            double atk, def, bal, r, s, dmg;
+            double atk, def, bal, cri, sPer, dmg;
             int[] order;
             double elementFactor = 1.0;
 
             int[] results = new int[SimulateCount];
-            bool deffenderImmune;
+            bool defenderImmune;
             // Immunity does not change between runs, so it is worked out once per slot; empty
             // slots stay false.
-            bool[] MasterEffect = new bool[chara.setcard.Length];
+            bool[] cardImmune = new bool[chara.setcard.Length];
 
             // 属性有利のチェック
             elementFactor = chara.Param.element.GetElementFactor(defParam.element.type);
 
-            deffenderImmune = defParam.ImmuneTo(chara.Param);
+            defenderImmune = defParam.ImmuneTo(chara.Param);
 
             for (int i = 0; i < chara.setcard.Length; i++)
             {
                 if (chara.setcard[i] != null)
                 {
-                    MasterEffect[i] = defParam.ImmuneTo(chara.setcard[i].CardParam);
+                    cardImmune[i] = defParam.ImmuneTo(chara.setcard[i].CardParam);
                 }
             }
 
@@ -60,11 +60,11 @@ namespace NetMonitor.LoW.BattleData
                 // master attacks.
                 elementFactor = chara.Param.element.GetElementFactor(defParam.element.type);
                 // マスター攻撃
-                if (!deffenderImmune)
+                if (!defenderImmune)
                 {
                     bal = (double)chara.Param.balance * 0.01;
                     // critical is a percentage: 15 gives 0.15.
-                    r = (double)chara.Param.critical * 0.01;
+                    cri = (double)chara.Param.critical * 0.01;
 
                     if (chara.Param.type == 1) //物理
                     {
@@ -80,15 +80,15 @@ namespace NetMonitor.LoW.BattleData
                     for (int cclp = 0; cclp < 3; cclp++) //通常攻撃を３回
                     {
                         // クリティカル
-                        if (r > Random.NextDouble())
+                        if (cri > random.NextDouble())
                         {
                             // Damage is uniform between atk*(1-bal) and atk*(1+bal); atk 100 with
                             // balance 20 gives 80 to 120.
-                            dmg = atk * (1.0 - bal + bal * Random.NextDouble() * 2);
+                            dmg = atk * (1.0 - bal + bal * random.NextDouble() * 2);
                         }
                         else
                         {
-                            dmg = atk * (1.0 - bal + bal * Random.NextDouble() * 2) - def;
+                            dmg = atk * (1.0 - bal + bal * random.NextDouble() * 2) - def;
                             if (dmg < 0)
                             {
                                 // A hit that defense outweighs adds nothing.
@@ -110,13 +110,13 @@ namespace NetMonitor.LoW.BattleData
                     if (currentCard != null)
                     {
                         // s_per is per mille: 250 gives a 25% special chance.
-                        s = (double)currentCard.CardParam.s_per * 0.001;
+                        sPer = (double)currentCard.CardParam.s_per * 0.001;
                         // Against an immune defender the card still spends SP on a successful
                         // special roll, so later cards see the smaller pool, but it deals no
                         // damage.
-                        if (MasterEffect[order[cclp]])
+                        if (cardImmune[order[cclp]])
                         {
-                            if (s > Random.NextDouble() && sp >= currentCard.CardParam.sp)
+                            if (sPer > random.NextDouble() && sp >= currentCard.CardParam.sp)
                             {
                                 sp -= currentCard.CardParam.sp;
                             }
@@ -126,7 +126,7 @@ namespace NetMonitor.LoW.BattleData
 
                         atk = (double)currentCard.CardParam.atk * elementFactor;
                         bal = (double)currentCard.CardParam.balance * 0.01;
-                        r = (double)currentCard.CardParam.critical * 0.01;
+                        cri = (double)currentCard.CardParam.critical * 0.01;
 
                         if (currentCard.CardParam.type == 1) //物理
                         {
@@ -138,20 +138,20 @@ namespace NetMonitor.LoW.BattleData
                         }
 
                         //スペシャルアタック
-                        if (s > Random.NextDouble() && sp >= currentCard.CardParam.sp)
+                        if (sPer > random.NextDouble() && sp >= currentCard.CardParam.sp)
                         {
                             sp -= currentCard.CardParam.sp;
                             atk = (double)currentCard.CardParam.satk * elementFactor;
                         }
 
                         // クリティカル
-                        if (r > Random.NextDouble())
+                        if (cri > random.NextDouble())
                         {
-                            dmg = atk * (1.0 - bal + bal * Random.NextDouble() * 2);
+                            dmg = atk * (1.0 - bal + bal * random.NextDouble() * 2);
                         }
                         else
                         {
-                            dmg = atk * (1.0 - bal + bal * Random.NextDouble() * 2) - def;
+                            dmg = atk * (1.0 - bal + bal * random.NextDouble() * 2) - def;
                             if (dmg < 0)
                             {
                                 continue;

@@ -63,7 +63,7 @@ namespace NetMonitor.LoW.BattleData
         /// Unknown keys are ignored; skill_name and element type must be AMF strings or the cast
         /// throws.
         /// </summary>
-        public static Attack FromAmfbject(AmfObjectData obj)
+        public static Attack FromAmfObject(AmfObjectData obj)
         {
             Attack a = new Attack();
             AmfObjectData AmfEle = null;

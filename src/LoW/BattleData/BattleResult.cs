@@ -385,7 +385,7 @@ namespace NetMonitor.LoW.BattleData
                             int num;
                             for (num = 0; num < arrayAttack.Length; num++)
                             {
-                                arrayAttack[num] = Attack.FromAmfbject((AmfObjectData)data2.Array[num]);
+                                arrayAttack[num] = Attack.FromAmfObject((AmfObjectData)data2.Array[num]);
                             }
                             result.attack = arrayAttack;
                             result.type = BattleType.LBoss;
@@ -395,7 +395,7 @@ namespace NetMonitor.LoW.BattleData
                                 arrayAttack = new Attack[data2.Array.Length];
                                 for (num = 0; num < arrayAttack.Length; num++)
                                 {
-                                    arrayAttack[num] = Attack.FromAmfbject((AmfObjectData)data2.Array[num]);
+                                    arrayAttack[num] = Attack.FromAmfObject((AmfObjectData)data2.Array[num]);
                                 }
                                 result.e_attack = arrayAttack;
                                 result.type = BattleType.Tower;

@@ -14,7 +14,7 @@ namespace NetMonitor.LoW.StaticData
         public int num;
 
         // このオブジェクトに弱い属性を返す
-        public Element GetWeekElement()
+        public Element GetWeakElement()
         {
             switch (type)
             {
@@ -37,22 +37,22 @@ namespace NetMonitor.LoW.StaticData
         /// Aが実行者の時、正ならば有利、負ならば不利
         /// Aが対象者の時、正ならば不利、負ならば有利
         /// </summary>
-        /// <param name="rother">比べる対象の別インスタンス</param>
-        public double GetAffinity(ElementStr rother)
+        /// <param name="other">比べる対象の別インスタンス</param>
+        public double GetAffinity(ElementStr other)
         {
-            if (type == Element.None || rother.type == Element.None) return 0.0;
+            if (type == Element.None || other.type == Element.None) return 0.0;
             // Earth beats Water, Water beats Fire, Fire beats Wind, and Wind wraps round to beat
             // Earth; enum values 1 to 4 make each win a difference of one.
-            if (rother.type - type == 1 || (type == Element.Wind && rother.type == Element.Earth))
+            if (other.type - type == 1 || (type == Element.Wind && other.type == Element.Earth))
             {
                 // Example: Fire 30 against Wind gives (100+30)/100 = 1.3.
                 return (100 + num) / 100.0;
             }
-            if (type - rother.type == 1 || (rother.type == Element.Wind && type == Element.Earth))
+            if (type - other.type == 1 || (other.type == Element.Wind && type == Element.Earth))
             {
                 // When the other side wins, its num sets the size and the sign turns negative; for
                 // example, Fire against Water 20 gives -1.2.
-                return -((100 + rother.num) / 100.0);
+                return -((100 + other.num) / 100.0);
             }
             // Same element, or elements two steps apart such as Earth and Fire, are neutral.
             return 0.0;
