@@ -167,12 +167,12 @@ namespace NetMonitor.LoW
                     list.Add(PartialCard.FromAmfObject((AmfObjectData)d));
                 }
             }
-            Card[] cardArray2 = new Card[3];
-            for (int i = 0; (i < cardArray2.Length) && (i < array.Array.Length); i++)
+            Card[] cardArray = new Card[3];
+            for (int i = 0; (i < cardArray.Length) && (i < array.Array.Length); i++)
             {
-                cardArray2[i] = FromAmfObject((AmfObjectData)array.Array[i], list);
+                cardArray[i] = FromAmfObject((AmfObjectData)array.Array[i], list);
             }
-            return cardArray2;
+            return cardArray;
         }
 
         /// <summary>
@@ -183,24 +183,24 @@ namespace NetMonitor.LoW
         /// </summary>
         public static Card FromAmfObject(AmfObjectData obj, List<PartialCard> partialList)
         {
-            AmfStringData data = obj.GetMember("card_name") as AmfStringData;
-            AmfStringData data2 = obj.GetMember("class") as AmfStringData;
-            if ((data == null) || (data2 == null))
+            AmfStringData nameData = obj.GetMember("card_name") as AmfStringData;
+            AmfStringData classData = obj.GetMember("class") as AmfStringData;
+            if ((nameData == null) || (classData == null))
             {
                 return null;
             }
             // class arrives as a string, and a non-numeric value makes int.Parse throw.
-            int num = int.Parse(data2.s);
-            CardStatic staticData = LoWDataStatic.GetCardData(data.s, num);
-            Card card2;
-            // flag records that add_atk or add_satk was seen; flag2 records that card_lv was seen.
-            bool flag = false;
-            bool flag2 = false;
-            Card card = new Card(data.s, num);
+            int cardClass = int.Parse(classData.s);
+            CardStatic staticData = LoWDataStatic.GetCardData(nameData.s, cardClass);
+            Card rebuilt;
+            // hasAdd records that add_atk or add_satk was seen; hasLv that card_lv was seen.
+            bool hasAdd = false;
+            bool hasLv = false;
+            Card card = new Card(nameData.s, cardClass);
             // -1 marks card_atk / card_satk as not sent. The Complete branch needs both to be >=
             // 0.
-            int num2 = -1;
-            int num3 = -1;
+            int cardAtk = -1;
+            int cardSatk = -1;
             foreach (AmfObjectMember member in obj.Members)
             {
                 string key = member.Key;
@@ -215,17 +215,17 @@ namespace NetMonitor.LoW
 
                         case "card_lv":
                             card.card_lv = member.Value.GetIntValue();
-                            flag2 = true;
+                            hasLv = true;
                             break;
 
                         case "add_atk":
                             card.AddParam.atk = member.Value.GetIntValue();
-                            flag = true;
+                            hasAdd = true;
                             break;
 
                         case "add_satk":
                             card.AddParam.satk = member.Value.GetIntValue();
-                            flag = true;
+                            hasAdd = true;
                             break;
 
                         case "set_flg":
@@ -285,11 +285,11 @@ namespace NetMonitor.LoW
                             break;
 
                         case "card_atk":
-                            num2 = member.Value.GetIntValue();
+                            cardAtk = member.Value.GetIntValue();
                             break;
 
                         case "card_satk":
-                            num3 = member.Value.GetIntValue();
+                            cardSatk = member.Value.GetIntValue();
                             break;
 
                         case "balance":
@@ -328,15 +328,15 @@ namespace NetMonitor.LoW
             // CardParam starts as the packet stats. Only the Complete branch replaces atk/satk
             // with the server totals.
             card.CardParam = card.StParam;
-            if ((card.setcost != 0) && (num2 >= 0) && (num3 >= 0))
+            if ((card.setcost != 0) && (cardAtk >= 0) && (cardSatk >= 0))
             {
-                card.CardParam.atk = num2;
-                card.CardParam.satk = num3;
+                card.CardParam.atk = cardAtk;
+                card.CardParam.satk = cardSatk;
                 card.Doubt = false;
                 card.Info = CardInfo.Complete;
                 if ((staticData != null) && !staticData.Doubt)
                 {
-                    card2 = new Card(staticData);
+                    rebuilt = new Card(staticData);
                     staticData.CreateBestCard(card.card_lv);
                     staticData.CreateWorstCard(card.card_lv);
                 }
@@ -345,16 +345,16 @@ namespace NetMonitor.LoW
             // The partial list is searched only when the card sent no add values itself. A match
             // needs the same card_id, set_flg and card_lv, and it counts as both add values and
             // level being known.
-            if (!flag && (partialList != null))
+            if (!hasAdd && (partialList != null))
             {
-                foreach (PartialCard card3 in partialList)
+                foreach (PartialCard partial in partialList)
                 {
-                    if ((card3.card_id == card.card_id) && (card3.set_flg == card.set_flg) && (card3.card_lv == card.card_lv))
+                    if ((partial.card_id == card.card_id) && (partial.set_flg == card.set_flg) && (partial.card_lv == card.card_lv))
                     {
-                        card.AddParam.atk = card3.add_atk;
-                        card.AddParam.satk = card3.add_satk;
-                        flag2 = true;
-                        flag = true;
+                        card.AddParam.atk = partial.add_atk;
+                        card.AddParam.satk = partial.add_satk;
+                        hasLv = true;
+                        hasAdd = true;
                         break;
                     }
                 }
@@ -362,15 +362,15 @@ namespace NetMonitor.LoW
             // The returned card is rebuilt from static data, so StParam comes from the CSV rather
             // than the packet; of the sent flags only set_flg is carried over, so a deck card keeps
             // its slot. The growth count is card_lv - 1, so a level 1 card passes 0.
-            if (flag && flag2)
+            if (hasAdd && hasLv)
             {
                 if (staticData != null)
                 {
-                    card2 = new Card(staticData);
-                    card2.card_lv = card.card_lv;
-                    card2.AddParam = card.AddParam;
-                    card2.set_flg = card.set_flg;
-                    card = card2;
+                    rebuilt = new Card(staticData);
+                    rebuilt.card_lv = card.card_lv;
+                    rebuilt.AddParam = card.AddParam;
+                    rebuilt.set_flg = card.set_flg;
+                    card = rebuilt;
                     card.CardParam = (card.StParam + card.AddParam).Growth(staticData.GRate, card.card_lv - 1);
                     card.Info = CardInfo.Calculated;
                     return card;
@@ -384,9 +384,9 @@ namespace NetMonitor.LoW
                 card.Info = CardInfo.Unknown;
                 return card;
             }
-            card2 = staticData.CreateBestCard(flag2 ? card.card_lv : -1);
-            if (card2 != null) { card2.set_flg = card.set_flg; }
-            return card2;
+            rebuilt = staticData.CreateBestCard(hasLv ? card.card_lv : -1);
+            if (rebuilt != null) { rebuilt.set_flg = card.set_flg; }
+            return rebuilt;
         }
 
         public override string ToString()
@@ -456,40 +456,40 @@ namespace NetMonitor.LoW
             {
                 return damage;
             }
-            double num = this.CardParam.element.GetElementFactor(defParam.element.type);
-            double num2 = this.CardParam.atk * num;
-            double num3 = this.CardParam.satk * num;
-            double num4 = this.CardParam.balance * 0.01;
-            double num5 = this.CardParam.critical * 0.01;
-            double num6 = this.CardParam.s_per * 0.001;
-            double num7 = (this.CardParam.type == 1) ? defParam.def : defParam.rst;
+            double eleRate = this.CardParam.element.GetElementFactor(defParam.element.type);
+            double atk = this.CardParam.atk * eleRate;
+            double satk = this.CardParam.satk * eleRate;
+            double bal = this.CardParam.balance * 0.01;
+            double cri = this.CardParam.critical * 0.01;
+            double sPer = this.CardParam.s_per * 0.001;
+            double def = (this.CardParam.type == 1) ? defParam.def : defParam.rst;
             // Min is the weaker attack at its lowest roll minus defence, floored at 0. Max
             // subtracts no defence, matching the critical term below, and +0.9999 rounds it up.
-            damage.Min = (int)Math.Max(Math.Min(num2, num3) * (1.0 - num4) - num7, 0.0);
-            damage.Max = (int)((Math.Max(num2, num3) * (1.0 + num4)) + 0.9999);
+            damage.Min = (int)Math.Max(Math.Min(atk, satk) * (1.0 - bal) - def, 0.0);
+            damage.Max = (int)((Math.Max(atk, satk) * (1.0 + bal)) + 0.9999);
             // A critical hit ignores defence, so it adds the full skill-weighted attack times the
             // critical chance.
-            double num8 = ((num2 * (1.0 - num6)) + (num3 * num6)) * num5;
+            double exp = ((atk * (1.0 - sPer)) + (satk * sPer)) * cri;
             // If even the lowest roll beats defence, the mean of a roll uniform on ±balance is
             // simply atk - def.
-            if ((num2 * (1.0 - num4)) > num7)
+            if ((atk * (1.0 - bal)) > def)
             {
-                num8 += ((num2 - num7) * (1.0 - num6)) * (1.0 - num5);
+                exp += ((atk - def) * (1.0 - sPer)) * (1.0 - cri);
             }
-            else if (((num2 * (1.0 + num4)) > num7) && (num4 > 0.0))
+            else if (((atk * (1.0 + bal)) > def) && (bal > 0.0))
             {
-                num8 += (((((num2 * (1.0 + num4)) - num7) * (num4 - ((((double)num7) - num2) / num2))) / 4.0) / num4) * (1.0 - num6) * (1.0 - num5);
+                exp += (((((atk * (1.0 + bal)) - def) * (bal - ((def - atk) / atk))) / 4.0) / bal) * (1.0 - sPer) * (1.0 - cri);
             }
-            if ((num3 * (1.0 - num4)) > num7)
+            if ((satk * (1.0 - bal)) > def)
             {
-                num8 += ((num3 - num7) * num6) * (1.0 - num5);
+                exp += ((satk - def) * sPer) * (1.0 - cri);
             }
-            else if (((num3 * (1.0 + num4)) > num7) && (num4 > 0.0))
+            else if (((satk * (1.0 + bal)) > def) && (bal > 0.0))
             {
-                num8 += (((((num3 * (1.0 + num4)) - num7) * (num4 - ((((double)num7) - num3) / num3))) / 4.0) / num4) * num6 * (1.0 - num5);
+                exp += (((((satk * (1.0 + bal)) - def) * (bal - ((def - satk) / satk))) / 4.0) / bal) * sPer * (1.0 - cri);
             }
             // Truncated toward zero.
-            damage.Expected = (int)num8;
+            damage.Expected = (int)exp;
             return damage;
         }
     }

@@ -59,34 +59,34 @@ namespace NetMonitor.LoW.BattleData
             sb.Append(Attack.Title);
             sb.Append(Environment.NewLine);
             sb.Append(" -You-      ");
-            int num = this.Confirm_sub(sb, this.attack, this.setcard, ideal.chara, ideal.lboss.Param);
-            sb.Append($"your atk = {num}");
+            int damage = this.Confirm_sub(sb, this.attack, this.setcard, ideal.chara, ideal.lboss.Param);
+            sb.Append($"your atk = {damage}");
             switch (ideal.goal)
             {
                 case LBossGoal.Reward:
                 {
-                    int num2 = ideal.lboss.req_damage - (ideal.lboss.my_damage + num);
+                    int rewardLeft = ideal.lboss.req_damage - (ideal.lboss.my_damage + damage);
                     // A remainder of zero or less counts as reaching the line.
-                    if (num2 <= 0)
+                    if (rewardLeft <= 0)
                     {
                         this.TextBoxText = "[大ボスログ] 報酬ライン達成";
                     }
                     else
                     {
-                        this.TextBoxText = "[大ボスログ] 報酬ラインまであと " + num2;
+                        this.TextBoxText = "[大ボスログ] 報酬ラインまであと " + rewardLeft;
                     }
                     break;
                 }
                 case LBossGoal.HP1:
                 {
-                    int num3 = (ideal.lboss.hp - num) - 1;
-                    if (num3 <= 0)
+                    int hp1Left = (ideal.lboss.hp - damage) - 1;
+                    if (hp1Left <= 0)
                     {
                         this.TextBoxText = "[大ボスログ] HP1";
                     }
                     else
                     {
-                        this.TextBoxText = "[大ボスログ] HP1まであと " + num3;
+                        this.TextBoxText = "[大ボスログ] HP1まであと " + hp1Left;
                     }
                     break;
                 }
@@ -97,12 +97,12 @@ namespace NetMonitor.LoW.BattleData
                     }
                     else
                     {
-                        this.TextBoxText = "[大ボスログ] 撃破まであと " + (ideal.lboss.hp - num);
+                        this.TextBoxText = "[大ボスログ] 撃破まであと " + (ideal.lboss.hp - damage);
                     }
                     break;
 
                 default:
-                    this.TextBoxText = "[大ボスログ] ダメージ " + num;
+                    this.TextBoxText = "[大ボスログ] ダメージ " + damage;
                     break;
             }
             // A win logs the remaining HP, zeroes it and drops the boss from MainData.LBossList. A
@@ -115,11 +115,11 @@ namespace NetMonitor.LoW.BattleData
             }
             else
             {
-                if (num > (ideal.lboss.hp - 1))
+                if (damage > (ideal.lboss.hp - 1))
                 {
-                    num = ideal.lboss.hp - 1;
+                    damage = ideal.lboss.hp - 1;
                 }
-                ideal.lboss.AddDamageLog(num);
+                ideal.lboss.AddDamageLog(damage);
             }
             // After a win, hp is 0, so the recomputed goal becomes None.
             ideal.calcReward();
@@ -151,12 +151,12 @@ namespace NetMonitor.LoW.BattleData
             StringBuilder sb = new StringBuilder();
             sb.Append(Attack.Title);
             sb.Append(Environment.NewLine);
-            int[] numArray = new int[2];
+            int[] damage = new int[2];
             sb.Append(" -You-      ");
-            numArray[0] = this.Confirm_sub(sb, this.attack, this.setcard, ideal.chara[0], ideal.chara[1].Param);
+            damage[0] = this.Confirm_sub(sb, this.attack, this.setcard, ideal.chara[0], ideal.chara[1].Param);
             sb.Append(" -Opponent- ");
-            numArray[1] = this.Confirm_sub(sb, this.e_attack, this.e_setcard, ideal.chara[1], ideal.chara[0].Param);
-            sb.Append($"your atk = {numArray[0]}, damage = {numArray[1]}");
+            damage[1] = this.Confirm_sub(sb, this.e_attack, this.e_setcard, ideal.chara[1], ideal.chara[0].Param);
+            sb.Append($"your atk = {damage[0]}, damage = {damage[1]}");
             if (this.win)
             {
                 this.TextBoxText = "[対戦ログ] you win.";
@@ -189,7 +189,7 @@ namespace NetMonitor.LoW.BattleData
             sb.Append(Environment.NewLine);
             foreach (Attack attack in mess)
             {
-                double num3;
+                double power;
                 BParameter param;
                 bool hasParam = true;
                 if (attack.action == 0)
@@ -219,28 +219,28 @@ namespace NetMonitor.LoW.BattleData
                     attack.EF = param.element.GetElementFactor(defParam.element.type);
                     if (attack.skill)
                     {
-                        num3 = param.satk;
+                        power = param.satk;
                         sp -= param.sp;
                     }
                     else
                     {
-                        num3 = param.atk;
+                        power = param.atk;
                     }
-                    double num;
+                    double def;
                     if (param.type == 1)
                     {
                         attack.mgc = false;
-                        num = defParam.def;
+                        def = defParam.def;
                     }
                     else
                     {
                         // A character of non-1 type attacks with mag; cards keep atk/satk.
                         if (attack.action == 0)
                         {
-                            num3 = param.mag;
+                            power = param.mag;
                         }
                         attack.mgc = true;
-                        num = defParam.rst;
+                        def = defParam.rst;
                     }
                     // Against immunity, any non-zero damage contradicts the data.
                     if (defParam.ImmuneTo(param))
@@ -253,20 +253,20 @@ namespace NetMonitor.LoW.BattleData
                     }
                     else
                     {
-                        num3 *= attack.EF;
-                        double num5 = param.balance * 0.01;
+                        power *= attack.EF;
+                        double bal = param.balance * 0.01;
                         // Zero damage means a non-critical roll at or below the one that exactly
                         // meets defence. That roll is stored, capped at +balance. If it lies below
                         // -balance, every roll would beat defence, so the result is doubtful.
                         if (attack.atk == 0)
                         {
                             attack.isCri = 0;
-                            attack.bal = (num / num3) - 1.0;
-                            if (attack.bal > num5)
+                            attack.bal = (def / power) - 1.0;
+                            if (attack.bal > bal)
                             {
-                                attack.bal = num5;
+                                attack.bal = bal;
                             }
-                            if ((-1.0 * attack.bal) > num5)
+                            if ((-1.0 * attack.bal) > bal)
                             {
                                 attack.Doubt = true;
                             }
@@ -277,23 +277,23 @@ namespace NetMonitor.LoW.BattleData
                             // spans a(1-b) to a(1+b). Above the first range only a critical fits
                             // (2). Above a(1-b) both readings fit (1). Example: a 1000, d 300, b
                             // 0.1 gives 600-800 and 900-1100, so 950 is 2 with bal 0.05.
-                            if (attack.atk > (num3 * (1.0 + num5)) - num)
+                            if (attack.atk > (power * (1.0 + bal)) - def)
                             {
                                 attack.isCri = 2;
                             }
-                            else if (attack.atk > (num3 * (1.0 - num5)))
+                            else if (attack.atk > (power * (1.0 - bal)))
                             {
                                 attack.isCri = 1;
                             }
                             if (attack.isCri == 2)
                             {
-                                attack.bal = (attack.atk / num3) - 1.0;
+                                attack.bal = (attack.atk / power) - 1.0;
                             }
                             else
                             {
-                                attack.bal = ((attack.atk + ((double)num)) / num3) - 1.0;
+                                attack.bal = ((attack.atk + def) / power) - 1.0;
                             }
-                            if ((attack.bal < (-1.0 * num5)) || (attack.bal > num5))
+                            if ((attack.bal < (-1.0 * bal)) || (attack.bal > bal))
                             {
                                 attack.Doubt = true;
                             }
@@ -321,12 +321,12 @@ namespace NetMonitor.LoW.BattleData
                 {
                     return 0;
                 }
-                int num = 0;
+                int total = 0;
                 foreach (Attack attack in this.attack)
                 {
-                    num += attack.atk;
+                    total += attack.atk;
                 }
-                return num;
+                return total;
             }
         }
 
@@ -338,12 +338,12 @@ namespace NetMonitor.LoW.BattleData
                 {
                     return 0;
                 }
-                int num = 0;
+                int total = 0;
                 foreach (Attack attack in this.e_attack)
                 {
-                    num += attack.atk;
+                    total += attack.atk;
                 }
-                return num;
+                return total;
             }
 
         }
@@ -380,22 +380,22 @@ namespace NetMonitor.LoW.BattleData
                         }
                         else if (key == "battle")
                         {
-                            AmfArrayData data2 = ((AmfObjectData)member.Value).GetMember("attack") as AmfArrayData;
-                            Attack[] arrayAttack = new Attack[data2.Array.Length];
-                            int num;
-                            for (num = 0; num < arrayAttack.Length; num++)
+                            AmfArrayData attacks = ((AmfObjectData)member.Value).GetMember("attack") as AmfArrayData;
+                            Attack[] arrayAttack = new Attack[attacks.Array.Length];
+                            int i;
+                            for (i = 0; i < arrayAttack.Length; i++)
                             {
-                                arrayAttack[num] = Attack.FromAmfObject((AmfObjectData)data2.Array[num]);
+                                arrayAttack[i] = Attack.FromAmfObject((AmfObjectData)attacks.Array[i]);
                             }
                             result.attack = arrayAttack;
                             result.type = BattleType.LBoss;
-                            data2 = ((AmfObjectData)member.Value).GetMember("e_attack") as AmfArrayData;
-                            if (data2 != null)
+                            attacks = ((AmfObjectData)member.Value).GetMember("e_attack") as AmfArrayData;
+                            if (attacks != null)
                             {
-                                arrayAttack = new Attack[data2.Array.Length];
-                                for (num = 0; num < arrayAttack.Length; num++)
+                                arrayAttack = new Attack[attacks.Array.Length];
+                                for (i = 0; i < arrayAttack.Length; i++)
                                 {
-                                    arrayAttack[num] = Attack.FromAmfObject((AmfObjectData)data2.Array[num]);
+                                    arrayAttack[i] = Attack.FromAmfObject((AmfObjectData)attacks.Array[i]);
                                 }
                                 result.e_attack = arrayAttack;
                                 result.type = BattleType.Tower;
@@ -403,20 +403,20 @@ namespace NetMonitor.LoW.BattleData
                         }
                         else if (key == "setcards")
                         {
-                            AmfArrayData data3 = ((AmfObjectData)member.Value).GetMember("setcard") as AmfArrayData;
+                            AmfArrayData cards = ((AmfObjectData)member.Value).GetMember("setcard") as AmfArrayData;
                             Card[] cardArray = new Card[3];
-                            for (int i = 0; (i < cardArray.Length) && (i < data3.Array.Length); i++)
+                            for (int i = 0; (i < cardArray.Length) && (i < cards.Array.Length); i++)
                             {
-                                cardArray[i] = Card.FromAmfObject((AmfObjectData)data3.Array[i], null);
+                                cardArray[i] = Card.FromAmfObject((AmfObjectData)cards.Array[i], null);
                             }
                             result.setcard = cardArray;
-                            data3 = ((AmfObjectData)member.Value).GetMember("e_setcard") as AmfArrayData;
-                            if (data3 != null)
+                            cards = ((AmfObjectData)member.Value).GetMember("e_setcard") as AmfArrayData;
+                            if (cards != null)
                             {
                                 cardArray = new Card[3];
-                                for (int i = 0; (i < cardArray.Length) && (i < data3.Array.Length); i++)
+                                for (int i = 0; (i < cardArray.Length) && (i < cards.Array.Length); i++)
                                 {
-                                    cardArray[i] = Card.FromAmfObject((AmfObjectData)data3.Array[i], null);
+                                    cardArray[i] = Card.FromAmfObject((AmfObjectData)cards.Array[i], null);
                                 }
                                 result.e_setcard = cardArray;
                             }

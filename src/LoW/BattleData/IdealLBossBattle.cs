@@ -112,7 +112,7 @@ namespace NetMonitor.LoW.BattleData
             // total. A missing or Unknown card prints a note instead of damage.
             for (int i = -1; i < 5; i++)
             {
-                int num3;
+                int nameWidth;
                 if (i == -1)
                 {
                     str = " -You- ";
@@ -144,11 +144,11 @@ namespace NetMonitor.LoW.BattleData
                     }
                 }
                 builder.Append(str);
-                num3 = BravaLix._Library.LangManager.GetStrlenLang(str);
+                nameWidth = BravaLix._Library.LangManager.GetStrlenLang(str);
                 // Pads to 0x18 (24) columns using the width GetStrlenLang reports.
-                if (num3 < 0x18)
+                if (nameWidth < 0x18)
                 {
-                    builder.Append(new string(' ', 0x18 - num3));
+                    builder.Append(new string(' ', 0x18 - nameWidth));
                 }
                 if (i == -1)
                 {
@@ -174,16 +174,16 @@ namespace NetMonitor.LoW.BattleData
             builder.Append(Environment.NewLine);
             // The percentage is truncated, a result of 0 is raised to 1, and 100 is shown when
             // max_hp is unknown.
-            int num4 = 100;
+            int hpPercent = 100;
             if (lboss.max_hp > 0)
             {
-                num4 = (lboss.hp * 100) / lboss.max_hp;
-                if (num4 == 0)
+                hpPercent = (lboss.hp * 100) / lboss.max_hp;
+                if (hpPercent == 0)
                 {
-                    num4 = 1;
+                    hpPercent = 1;
                 }
             }
-            builder.Append(string.Format("HP/MHP     = {0,9}/{1,9} ({2,3}%)", lboss.hp, lboss.max_hp, num4));
+            builder.Append(string.Format("HP/MHP     = {0,9}/{1,9} ({2,3}%)", lboss.hp, lboss.max_hp, hpPercent));
             builder.Append(Environment.NewLine);
             builder.Append(string.Format("your atk   = {0,9}", lboss.my_damage));
             if (!lboss.myself && (lboss.Info == LBossInfo.Calculated) && (lboss.req_damage <= lboss.my_damage))
@@ -369,46 +369,46 @@ namespace NetMonitor.LoW.BattleData
             {
                 int[] baseDamageTable = m_DamageSimulate(SimulateCount, chara, lboss.Param);
                 MTRandom random = new MTRandom();
-                int[] numArray2 = new int[req_AtkNum.Length];
-                long num = 0L;
+                int[] runsByAtkNum = new int[req_AtkNum.Length];
+                long atkNumSum = 0L;
                 for (int i = 0; i < SimulateCount; i++)
                 {
-                    int num3 = 0;
+                    int total = 0;
                     int index = 0;
                     // Each run draws totals with replacement, up to req_AtkNum.Length - 1 draws,
                     // stopping once rewardLeft is reached.
                     while (index < (req_AtkNum.Length - 1))
                     {
-                        num3 += baseDamageTable[random.Next(SimulateCount)];
-                        if (num3 >= rewardLeft)
+                        total += baseDamageTable[random.Next(SimulateCount)];
+                        if (total >= rewardLeft)
                         {
                             break;
                         }
                         index++;
                     }
-                    numArray2[index]++;
-                    if (num3 >= rewardLeft)
+                    runsByAtkNum[index]++;
+                    if (total >= rewardLeft)
                     {
-                        num += 1 + index;
+                        atkNumSum += 1 + index;
                     }
                     else
                     {
                         // A run still short is counted in the last slot and extended by remaining
                         // / Expected + 1 using integer division. Example: 2500 left with Expected
                         // 1000 adds 3.
-                        num += (1 + index) + (((rewardLeft - num3) / damage[4].Expected) + 1);
+                        atkNumSum += (1 + index) + (((rewardLeft - total) / damage[4].Expected) + 1);
                     }
                 }
-                ave_AtkNum = ((double)num) / ((double)SimulateCount);
+                ave_AtkNum = ((double)atkNumSum) / ((double)SimulateCount);
                 mid_AtkNum = -1.0;
-                int num4 = 0;
+                int runCount = 0;
                 for (int j = 0; j < req_AtkNum.Length; j++)
                 {
-                    req_AtkNum[j] = ((double)numArray2[j]) / ((double)SimulateCount);
-                    num4 += numArray2[j];
+                    req_AtkNum[j] = ((double)runsByAtkNum[j]) / ((double)SimulateCount);
+                    runCount += runsByAtkNum[j];
                     // The median is the first slot where the running count passes half of the
                     // runs.
-                    if ((mid_AtkNum < 0.0) && (num4 > (SimulateCount / 2)))
+                    if ((mid_AtkNum < 0.0) && (runCount > (SimulateCount / 2)))
                     {
                         mid_AtkNum = j;
                     }
