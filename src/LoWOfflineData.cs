@@ -96,10 +96,10 @@ namespace NetMonitor
                         }
                         sb.Append(name);
                         count = LangManager.GetStrlenLang(name);
-                        if (count < 24) { sb.Append(new string(' ', 24 - count)); }
+                        if (count < MAX_NAME_COUNT) { sb.Append(new string(' ', MAX_NAME_COUNT - count)); }
                         if (j == -1)
                         {
-                            sb.Append("  最小 - 期待値-  最大 ");
+                            sb.Append(ExpectedDamage.Title);
                         }
                         else
                         {

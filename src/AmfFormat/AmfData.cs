@@ -47,7 +47,7 @@ namespace NetMonitor.AmfFormat
         }
         public override byte Type
         {
-            get { return 0; }
+            get { return (byte)Amf0Data.Number; }
         }
         public override int GetIntValue()
         {
@@ -78,7 +78,7 @@ namespace NetMonitor.AmfFormat
         }
         public override byte Type
         {
-            get { return 1; }
+            get { return (byte)Amf0Data.Boolean; }
         }
         public override int GetIntValue()
         {
@@ -108,7 +108,7 @@ namespace NetMonitor.AmfFormat
         }
         public override byte Type
         {
-            get { return 2; }
+            get { return (byte)Amf0Data.String; }
         }
         public override string GetStrValue()
         {
@@ -174,7 +174,7 @@ namespace NetMonitor.AmfFormat
         }
         public override byte Type
         {
-            get { return 3; }
+            get { return (byte)Amf0Data.Object; }
         }
         public override string ToString()
         {
@@ -232,7 +232,7 @@ namespace NetMonitor.AmfFormat
     {
         public override byte Type
         {
-            get { return 5; }
+            get { return (byte)Amf0Data.Null; }
         }
         public override string ToString()
         {
@@ -267,7 +267,7 @@ namespace NetMonitor.AmfFormat
     {
         public override byte Type
         {
-            get { return 6; }
+            get { return (byte)Amf0Data.Undefined; }
         }
         public override string ToString()
         {
@@ -291,7 +291,7 @@ namespace NetMonitor.AmfFormat
         }
         public override byte Type
         {
-            get { return 10; }
+            get { return (byte)Amf0Data.Array; }
         }
         public override string ToString()
         {

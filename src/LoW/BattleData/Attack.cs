@@ -23,11 +23,12 @@ namespace NetMonitor.LoW.BattleData
         public bool immune;
         public string name = "";
         /// <summary>
-        /// Header whose columns line up with ToDebugString; the name column is padded to 24.
+        /// Header whose columns line up with ToDebugString; the name column is padded to
+        /// AbstractIdealBattle.MAX_NAME_COUNT.
         /// </summary>
         public static readonly string Title =
             "Ok/Ty/" +
-            new string(' ', 24) +
+            new string(' ', AbstractIdealBattle.MAX_NAME_COUNT) +
             "damage/ EF/Sk/cri/  bal"
             ;
 
@@ -41,7 +42,7 @@ namespace NetMonitor.LoW.BattleData
             sb.Append(name);
             // Pads by display width from LangManager so mixed-width names keep the columns
             // aligned.
-            int strleft = 24 - LangManager.GetStrlenLang(name);
+            int strleft = AbstractIdealBattle.MAX_NAME_COUNT - LangManager.GetStrlenLang(name);
             if (strleft > 0)
             {
                 sb.Append(new string(' ', strleft));

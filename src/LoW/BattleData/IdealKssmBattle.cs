@@ -97,7 +97,7 @@ namespace NetMonitor.LoW.BattleData {
 						sb.Append(new string(' ', MAX_NAME_COUNT - len));
 					}
 					if(j == -1) {
-						sb.Append("  最小 - 期待値-  最大 ");
+						sb.Append(ExpectedDamage.Title);
 					}
 					else {
 						sb.Append(damage[i, j].ToString());

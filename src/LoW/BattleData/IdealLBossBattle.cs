@@ -145,14 +145,14 @@ namespace NetMonitor.LoW.BattleData
                 }
                 builder.Append(str);
                 nameWidth = BravaLix._Library.LangManager.GetStrlenLang(str);
-                // Pads to 0x18 (24) columns using the width GetStrlenLang reports.
-                if (nameWidth < 0x18)
+                // Pads to MAX_NAME_COUNT columns using the width GetStrlenLang reports.
+                if (nameWidth < MAX_NAME_COUNT)
                 {
-                    builder.Append(new string(' ', 0x18 - nameWidth));
+                    builder.Append(new string(' ', MAX_NAME_COUNT - nameWidth));
                 }
                 if (i == -1)
                 {
-                    builder.Append("  最小 - 期待値-  最大 ");
+                    builder.Append(ExpectedDamage.Title);
                 }
                 else
                 {

@@ -122,15 +122,15 @@ namespace NetMonitor.LoW.StaticData
             switch (tokens[i++])
             {
                 case "C":
-                    card_rarity = 1; break;
+                    card_rarity = (int)Rarity.C; break;
                 case "UC":
-                    card_rarity = 2; break;
+                    card_rarity = (int)Rarity.UC; break;
                 case "R":
-                    card_rarity = 3; break;
+                    card_rarity = (int)Rarity.R; break;
                 case "SR":
-                    card_rarity = 4; break;
+                    card_rarity = (int)Rarity.SR; break;
                 case "SSR":
-                    card_rarity = 5; break;
+                    card_rarity = (int)Rarity.SSR; break;
                 // An unknown rarity marks the card as doubtful and stores -1 rather than failing
                 // the load.
                 default:
