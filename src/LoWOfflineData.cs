@@ -437,7 +437,6 @@ namespace NetMonitor
                 try
                 {
                     LowState CurrentState = LowState.None;
-                    root.GetMember("error");
                     // エラー(リセマラ直後等)の場合に、
                     // とりあえずamfの先頭にあるステータス情報(Me)だけは更新するため ここに
                     AmfFormat.AmfObjectData amf_chara_data = root.GetMember("chara_data") as AmfFormat.AmfObjectData;
@@ -445,8 +444,7 @@ namespace NetMonitor
                     if (amf_chara_data != null) { RenewCharaData(amf_chara_data, time); RenewMyStatus = true; }
                     foreach (AmfFormat.AmfObjectMember obj in root.Members)
                     {
-                        string key = obj.Key;
-                        switch (key)
+                        switch (obj.Key)
                         {
                             case "lboss_list":
                                 CurrentState = LowState.LBossList;
@@ -530,7 +528,7 @@ namespace NetMonitor
                     }
                     // ここから枝分かれ 判定への到達判定
                     {
-                        bool isChanged = (CurrentState == LowState.None || CurrentState == state) ? false : true;
+                        bool isChanged = !(CurrentState == LowState.None || CurrentState == state);
                         if (isChanged) { state = CurrentState; }
                         if (RenewMyStatus)
                         {

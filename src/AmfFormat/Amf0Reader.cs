@@ -32,7 +32,7 @@ namespace NetMonitor.AmfFormat
                 // ヘッダの名前を取得
                 lhd.HeaderName = reader.ReadString();
                 // フラグを取得
-                lhd.Flag = (reader.ReadByte() == 0x00 ? false : true);
+                lhd.Flag = reader.ReadByte() != 0x00;
                 // ヘッダの長さ
                 uint length = reader.ReadUInt32();
                 if (length > 0)
@@ -72,7 +72,7 @@ namespace NetMonitor.AmfFormat
                     result_object = new AmfNumberData(reader.ReadDouble());
                     break;
                 case (byte)Amf0Data.Boolean:
-                    result_object = new AmfBooleanData(reader.ReadByte() == 0x00 ? false : true);
+                    result_object = new AmfBooleanData(reader.ReadByte() != 0x00);
                     break;
                 case (byte)Amf0Data.String:
                     result_object = new AmfStringData(reader.ReadString());

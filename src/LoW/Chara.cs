@@ -170,9 +170,8 @@ namespace NetMonitor.LoW
                         }
                         break;
                     case "action":
-                        AmfObjectData amfAction = ((AmfObjectData)mem.Value);
-                        AmfObjectData amfEnergy = (AmfObjectData)amfAction.GetMember("energy");
-                        energy = ActionParam.FromAmfObject(amfEnergy, updateTime);
+                        AmfObjectData amfAction = (AmfObjectData)mem.Value;
+                        energy = ActionParam.FromAmfObject((AmfObjectData)amfAction.GetMember("energy"), updateTime);
                         force = ActionParam.FromAmfObject((AmfObjectData)amfAction.GetMember("force"), updateTime);
                         break;
                     case "exp":
@@ -271,7 +270,7 @@ namespace NetMonitor.LoW
                 if (mp > cost) { cost_invalid_count += (long)num[0] * num[1] * num[2]; }
             }
             // Divides by 10^18 to turn the sum into a probability.
-            return (double)cost_invalid_count / 1e6 / 1e6 / 1e6;
+            return cost_invalid_count / 1e6 / 1e6 / 1e6;
         }
 
         internal string MyData()

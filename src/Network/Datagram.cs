@@ -173,7 +173,7 @@ namespace NetMonitor.Network
             {
                 // JSON bodies are unescaped and re-encoded to Shift-JIS, so TEXT payloads are not
                 // UTF-8.
-                Payload = UnicodeUnescape(Payload); ;
+                Payload = UnicodeUnescape(Payload);
                 type = DatagramType.TEXT;
             }
             else if (httph.ContentType.StartsWith("application/x-amf", StringComparison.OrdinalIgnoreCase))
@@ -200,8 +200,7 @@ namespace NetMonitor.Network
 
         private static string Replace(Match m)
         {
-            int utf16 = (char)Convert.ToInt32(m.Groups["code"].Value, 16);
-            return ((char)utf16).ToString();
+            return ((char)Convert.ToInt32(m.Groups["code"].Value, 16)).ToString();
         }
         /// <summary>
         /// \uXXXX表記の文字を元に戻し、Shift-JISのバイト列に直す

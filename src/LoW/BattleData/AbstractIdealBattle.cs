@@ -62,19 +62,19 @@ namespace NetMonitor.LoW.BattleData
                 // マスター攻撃
                 if (!defenderImmune)
                 {
-                    bal = (double)chara.Param.balance * 0.01;
+                    bal = chara.Param.balance * 0.01;
                     // critical is a percentage: 15 gives 0.15.
-                    cri = (double)chara.Param.critical * 0.01;
+                    cri = chara.Param.critical * 0.01;
 
                     if (chara.Param.type == 1) //物理
                     {
-                        atk = (double)chara.Param.atk * elementFactor;
-                        def = (double)defParam.def;
+                        atk = chara.Param.atk * elementFactor;
+                        def = defParam.def;
                     }
                     else //魔法
                     {
-                        atk = (double)chara.Param.mag * elementFactor;
-                        def = (double)defParam.rst;
+                        atk = chara.Param.mag * elementFactor;
+                        def = defParam.rst;
                     }
 
                     for (int cclp = 0; cclp < 3; cclp++) //通常攻撃を３回
@@ -110,7 +110,7 @@ namespace NetMonitor.LoW.BattleData
                     if (currentCard != null)
                     {
                         // s_per is per mille: 250 gives a 25% special chance.
-                        sPer = (double)currentCard.CardParam.s_per * 0.001;
+                        sPer = currentCard.CardParam.s_per * 0.001;
                         // Against an immune defender the card still spends SP on a successful
                         // special roll, so later cards see the smaller pool, but it deals no
                         // damage.
@@ -124,24 +124,24 @@ namespace NetMonitor.LoW.BattleData
                         }
                         elementFactor = currentCard.CardParam.element.GetElementFactor(defParam.element.type);
 
-                        atk = (double)currentCard.CardParam.atk * elementFactor;
-                        bal = (double)currentCard.CardParam.balance * 0.01;
-                        cri = (double)currentCard.CardParam.critical * 0.01;
+                        atk = currentCard.CardParam.atk * elementFactor;
+                        bal = currentCard.CardParam.balance * 0.01;
+                        cri = currentCard.CardParam.critical * 0.01;
 
                         if (currentCard.CardParam.type == 1) //物理
                         {
-                            def = (double)defParam.def;
+                            def = defParam.def;
                         }
                         else //魔法
                         {
-                            def = (double)defParam.rst;
+                            def = defParam.rst;
                         }
 
                         //スペシャルアタック
                         if (sPer > random.NextDouble() && sp >= currentCard.CardParam.sp)
                         {
                             sp -= currentCard.CardParam.sp;
-                            atk = (double)currentCard.CardParam.satk * elementFactor;
+                            atk = currentCard.CardParam.satk * elementFactor;
                         }
 
                         // クリティカル

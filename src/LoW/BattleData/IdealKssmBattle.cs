@@ -92,7 +92,7 @@ namespace NetMonitor.LoW.BattleData {
 					sb.Append(mes);
 					// The padding uses the display width returned by LangManager, so the damage
 					// columns line up after mixed-width names.
-					len = BravaLix._Library.LangManager.GetStrlenLang(mes);
+					len = LangManager.GetStrlenLang(mes);
 					if(len < MAX_NAME_COUNT) {
 						sb.Append(new string(' ', MAX_NAME_COUNT - len));
 					}
@@ -136,7 +136,6 @@ namespace NetMonitor.LoW.BattleData {
 				sb.Append("< 0.1% (ほぼ必敗)");
 			}
 			else {
-				Odds.ToString("0.0%");
 				sb.Append(String.Format("{0,5:0.0}%", Odds * 100));
 			}
 			return sb.ToString();

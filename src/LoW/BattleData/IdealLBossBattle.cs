@@ -106,7 +106,6 @@ namespace NetMonitor.LoW.BattleData
             builder.Append(lboss.Param.element.ToString());
             builder.Append(") :");
             builder.Append(Environment.NewLine);
-            Chara player = this.chara;
             string str = "";
             // Row -1 is the header, row 0 the character, rows 1-3 setcard[i - 1] and row 4 the
             // total. A missing or Unknown card prints a note instead of damage.
@@ -119,7 +118,7 @@ namespace NetMonitor.LoW.BattleData
                 }
                 else if (i == 0)
                 {
-                    str = player.chara_name;
+                    str = chara.chara_name;
                 }
                 else if (i == 4)
                 {
@@ -127,7 +126,7 @@ namespace NetMonitor.LoW.BattleData
                 }
                 else
                 {
-                    Card card = player.setcard[i - 1];
+                    Card card = chara.setcard[i - 1];
                     if (card == null)
                     {
                         builder.Append("(カードなし)");
@@ -144,7 +143,7 @@ namespace NetMonitor.LoW.BattleData
                     }
                 }
                 builder.Append(str);
-                nameWidth = BravaLix._Library.LangManager.GetStrlenLang(str);
+                nameWidth = LangManager.GetStrlenLang(str);
                 // Pads to MAX_NAME_COUNT columns using the width GetStrlenLang reports.
                 if (nameWidth < MAX_NAME_COUNT)
                 {
@@ -399,12 +398,12 @@ namespace NetMonitor.LoW.BattleData
                         atkNumSum += (1 + index) + (((rewardLeft - total) / damage[4].Expected) + 1);
                     }
                 }
-                ave_AtkNum = ((double)atkNumSum) / ((double)SimulateCount);
+                ave_AtkNum = (double)atkNumSum / SimulateCount;
                 mid_AtkNum = -1.0;
                 int runCount = 0;
                 for (int j = 0; j < req_AtkNum.Length; j++)
                 {
-                    req_AtkNum[j] = ((double)runsByAtkNum[j]) / ((double)SimulateCount);
+                    req_AtkNum[j] = (double)runsByAtkNum[j] / SimulateCount;
                     runCount += runsByAtkNum[j];
                     // The median is the first slot where the running count passes half of the
                     // runs.

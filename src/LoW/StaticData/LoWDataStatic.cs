@@ -52,7 +52,7 @@ namespace NetMonitor.LoW.StaticData
             if (LBossDic.ContainsKey(key))
             {
                 ret = LBossDic[key];
-                if (ret.max_hp == max_hp) { return LBossDic[key]; }
+                if (ret.max_hp == max_hp) { return ret; }
             }
             if (LBossDic.ContainsKey(key + "A"))
             {
