@@ -460,8 +460,8 @@ namespace NetMonitor
                             case "rank_data": CurrentState = LowState.Tower; break;
                             case "target":
                                 {
-                                    AmfFormat.AmfData ret_pass = root.GetMember("pass_num");
-                                    if (ret_pass != null) { ret_pass.GetIntValue(); }// pass_num
+                                    AmfFormat.AmfData passNum = root.GetMember("pass_num");
+                                    if (passNum != null) { passNum.GetIntValue(); }
                                     Chara target = GetChara(obj.Value as AmfFormat.AmfObjectData, time);
                                     target.battle_rank = Me.battle_rank;// 他人の場合はランキングが無いので仮入れ
                                     BattleData.IdealTowerBattle ideal = new BattleData.IdealTowerBattle(Me, target);
@@ -504,10 +504,10 @@ namespace NetMonitor
                                 CurrentState = LowState.Town;
                                 break;
                             case "charisma":// card
-                                AmfFormat.AmfData ret_card = root.GetMember("card");
-                                if (ret_card == null) { break; }
+                                AmfFormat.AmfData cardData = root.GetMember("card");
+                                if (cardData == null) { break; }
                                 CardList.Clear();
-                                AmfFormat.AmfData[] list = (ret_card as AmfFormat.AmfArrayData).Array;
+                                AmfFormat.AmfData[] list = (cardData as AmfFormat.AmfArrayData).Array;
                                 Card[] my_cards = new Card[3];
                                 foreach (AmfFormat.AmfData card in list)
                                 {

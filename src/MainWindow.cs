@@ -105,8 +105,7 @@ namespace NetMonitor
 
             if (NMConsole.TextCount > 0 && this.Created)
             {
-                string temp = NMConsole.TextDequeue();
-                textBoxConsole.Text += temp + Environment.NewLine;
+                textBoxConsole.Text += NMConsole.TextDequeue() + Environment.NewLine;
             }
 
             if (NMConsole.NeedFocus)
@@ -265,10 +264,10 @@ namespace NetMonitor
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] fileName = (string[])(e.Data.GetData(DataFormats.FileDrop));
+                string[] filePathList = (string[])e.Data.GetData(DataFormats.FileDrop);
                 // Copy is allowed only if every dropped path is an existing file. One folder
                 // rejects the whole drop.
-                foreach (string s in fileName)
+                foreach (string s in filePathList)
                     if (File.Exists(s) == false)
                         return;
 

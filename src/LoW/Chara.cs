@@ -151,8 +151,8 @@ namespace NetMonitor.LoW
                     case "setcard":
                         // Set cards are built together with the optional "card" member that holds
                         // their details.
-                        AmfArrayData arrSpeCards = obj.GetMember("card") as AmfArrayData;
-                        Card[] newCards = Card.SetcardFromAmfArray((AmfArrayData)mem.Value, arrSpeCards);
+                        AmfArrayData partialCards = obj.GetMember("card") as AmfArrayData;
+                        Card[] newCards = Card.SetcardFromAmfArray((AmfArrayData)mem.Value, partialCards);
                         if (!Card.Consistent(setcard, newCards))
                         {
                             isChanged = true;

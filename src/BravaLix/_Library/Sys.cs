@@ -24,8 +24,8 @@ namespace BravaLix._Library
         /// </summary>
         public static bool PrevInstance()
         {
-            string My = Process.GetCurrentProcess().ProcessName;
-            if (Process.GetProcessesByName(My).Length > 1) { return true; }
+            string myName = Process.GetCurrentProcess().ProcessName;
+            if (Process.GetProcessesByName(myName).Length > 1) { return true; }
             // Mono names another copy after the runtime, so its command line is read instead.
             int self = Process.GetCurrentProcess().Id;
             foreach (Process p in Process.GetProcesses())
