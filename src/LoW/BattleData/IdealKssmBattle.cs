@@ -309,10 +309,10 @@ namespace NetMonitor.LoW.BattleData {
 			double atk;
 			double def;
 			double sAtk;
-			double val;
+			double bal;
 			double cri;
-			double genateu;
-			double S;
+			double exp;
+			double sPer;
 
 			// Rebuilds the opponent's stats from level and equipment, which replaces any
 			// parameters received from the server.
@@ -323,7 +323,7 @@ namespace NetMonitor.LoW.BattleData {
 				Kssm target = kssm[1 - i];
 				BParameter param = k.Param;
 				double factor = k.Param.element.GetElementFactor(target.Param.element.type);
-				val = param.balance * 0.01;
+				bal = param.balance * 0.01;
 				cri = param.critical * 0.01;
 				if(k.Param.type == 1) {
 					atk = param.atk * factor;
@@ -335,21 +335,21 @@ namespace NetMonitor.LoW.BattleData {
 				}
 				// 集計
 				//通常攻撃
-				damage[i, 0].Min = (int)Math.Max(atk * (1 - val) - def, 0);
+				damage[i, 0].Min = (int)Math.Max(atk * (1 - bal) - def, 0);
 				// Adding 0.9999 before truncating rounds the maximum up.
-				damage[i, 0].Max = (int)Math.Max(atk * (1 + val) + 0.9999, damage[i, 0].Min);
+				damage[i, 0].Max = (int)Math.Max(atk * (1 + bal) + 0.9999, damage[i, 0].Min);
 				// Critical hits ignore defence, so their mean is atk times the crit rate.
-				genateu = atk * cri;
+				exp = atk * cri;
 				if(damage[i, 0].Min > 0) {
-					genateu += (atk - def) * (1 - cri);
+					exp += (atk - def) * (1 - cri);
 				}
-				else if(atk * (1 + val) > def && val > 0) {
+				else if(atk * (1 + bal) > def && bal > 0) {
 					// When only part of the balance range gets through defence, this term is the
-					// mean of the part above def. For example, atk 100, val 0.5 and def 100 give
+					// mean of the part above def. For example, atk 100, bal 0.5 and def 100 give
 					// 50 * 0.5 / 4 / 0.5 = 12.5 per non-critical hit.
-					genateu += (atk * (1 + val) - def) * (val - (def - atk) / atk) / 4 / val * (1 - cri);
+					exp += (atk * (1 + bal) - def) * (bal - (def - atk) / atk) / 4 / bal * (1 - cri);
 				}
-				damage[i, 0].Expected = (int)genateu;
+				damage[i, 0].Expected = (int)exp;
 				//カード
 				for(int j = 0; j < 3; j++) {
 					int arrayIndex = j + 1;
@@ -362,33 +362,33 @@ namespace NetMonitor.LoW.BattleData {
 					factor = param.element.GetElementFactor(target.Param.element.type);
 					atk = param.atk * factor;
 					sAtk = param.satk * factor;
-					val = param.balance * 0.01;
+					bal = param.balance * 0.01;
 					cri = param.critical * 0.01;
-					S = param.s_per * 0.001;
+					sPer = param.s_per * 0.001;
 					if(param.type == 1) {
 						def = target.Param.def;
 					}
 					else {
 						def = target.Param.rst;
 					}
-					damage[i, arrayIndex].Min = (int)Math.Max(Math.Min(atk, sAtk) * (1 - val) - def, 0);
-					damage[i, arrayIndex].Max = (int)(Math.Max(atk, sAtk) * (1 + val) + 0.9999);
-					// S is the special-move chance; s_per is in tenths of a percent, so 250 means
+					damage[i, arrayIndex].Min = (int)Math.Max(Math.Min(atk, sAtk) * (1 - bal) - def, 0);
+					damage[i, arrayIndex].Max = (int)(Math.Max(atk, sAtk) * (1 + bal) + 0.9999);
+					// sPer is the special-move chance; s_per is in tenths of a percent, so 250 means
 					// 0.25.
-					genateu = (atk * (1 - S) + sAtk * S) * cri;
-					if(atk * (1 - val) > def) {
-						genateu += (atk - def) * (1 - S) * (1 - cri);
+					exp = (atk * (1 - sPer) + sAtk * sPer) * cri;
+					if(atk * (1 - bal) > def) {
+						exp += (atk - def) * (1 - sPer) * (1 - cri);
 					}
-					else if(atk * (1 + val) > def && val > 0) {
-						genateu += (atk * (1 + val) - def) * (val - (def - atk) / atk) / 4 / val * (1 - S) * (1 - cri);
+					else if(atk * (1 + bal) > def && bal > 0) {
+						exp += (atk * (1 + bal) - def) * (bal - (def - atk) / atk) / 4 / bal * (1 - sPer) * (1 - cri);
 					}
-					if(sAtk * (1 - val) > def) {
-						genateu += (sAtk - def) * S * (1 - cri);
+					if(sAtk * (1 - bal) > def) {
+						exp += (sAtk - def) * sPer * (1 - cri);
 					}
-					else if(sAtk * (1 + val) > def && val > 0) {
-						genateu += (sAtk * (1 + val) - def) * (val - (def - sAtk) / sAtk) / 4 / val * S * (1 - cri);
+					else if(sAtk * (1 + bal) > def && bal > 0) {
+						exp += (sAtk * (1 + bal) - def) * (bal - (def - sAtk) / sAtk) / 4 / bal * sPer * (1 - cri);
 					}
-					damage[i, arrayIndex].Expected = (int)genateu;
+					damage[i, arrayIndex].Expected = (int)exp;
 				}
 				//トータル
 				for(int j = 0; j < 4; j++) {
